@@ -19,6 +19,8 @@ namespace Quest.MaintenancePlan.PL.Attributes
 	{
 		Auto,
 		Manual,
+		BackupLocation = Auto,
+		ManualEntry = Manual,
 	}
 
 	public enum SpecificCreate

@@ -5,7 +5,6 @@ using System.Net;
 using System.Runtime.InteropServices;
 using Quest.MaintenancePlan.PL.Core;
 using Quest.MaintenancePlan.PL.ResManager;
-using MarshalAs = System.Runtime.InteropServices.MarshalAsAttribute;
 using UnmanagedType = System.Runtime.InteropServices.UnmanagedType;
 
 namespace Quest.MaintenancePlan.PL.MaintenanceHead {
@@ -201,8 +200,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead {
             System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string> ();
             int offset = 0;
             for (int i = 0; i < domainCount; ++i) {
-              // Pointer arithmetic through ToInt32 truncates addresses in a 64-bit process.
-              DS_DOMAIN_TRUSTS info = (DS_DOMAIN_TRUSTS) (Marshal.PtrToStructure ((IntPtr) (domains.ToInt32 () + offset), typeof (DS_DOMAIN_TRUSTS)));
+              DS_DOMAIN_TRUSTS info = (DS_DOMAIN_TRUSTS) (Marshal.PtrToStructure ((IntPtr) (domains.ToInt64 () + offset), typeof (DS_DOMAIN_TRUSTS)));
               if (info.NetbiosDomainName != null && info.NetbiosDomainName.Trim () != string.Empty)
                 list.Add (info.NetbiosDomainName.Trim ().ToUpper ());
 
@@ -251,7 +249,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead {
                                      string.IsNullOrEmpty (domain) ? null : domain, 0);
         if (ret_val == 0 || ret_val == ERROR_MORE_DATA) {
           if (buffer != IntPtr.Zero && entriesRead > 0) {
-            int offset = buffer.ToInt32 ();
+            long offset = buffer.ToInt64 ();
             int increment = Marshal.SizeOf (typeof (SERVER_INFO_101));
             for (int i = 0; i < entriesRead; ++i) {
               SERVER_INFO_101 info = (SERVER_INFO_101) (Marshal.PtrToStructure ((IntPtr) offset, typeof (SERVER_INFO_101)));

@@ -13,11 +13,9 @@ using Quest.MaintenancePlan.PL.Core;
 using Quest.MaintenancePlan.PL.MaintenancePlan;
 using Quest.MaintenancePlan.PL.MaintenanceSubplan;
 using Quest.MaintenancePlan.PL.MaintenanceTask;
-using Quest.MaintenancePlan.PL.Properties;
 using Quest.MaintenancePlan.PL.ResManager;
 using Quest.MaintenancePlan.PL.Utils;
 using Quest.MaintenancePlan.PL.Utils.Objects;
-using Quest.MaintenancePlan.Utils;
 
 namespace Quest.MaintenancePlan.PL.MaintenanceHead
 {

@@ -914,7 +914,7 @@ N'@subplan_id nvarchar(4000)',
          get
          {
             CoreConnection connect = ((CoreMaintenancePlan)Parent).LocalServerConnection;
-            return new NamedKeyValueList(connect.GetOperators()).ToBindingList();
+            return new NamedKeyValueList((IList)connect.GetOperators()).ToBindingList();
          }
       }
 

@@ -713,7 +713,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
         {
             get
             {
-                return new Utils.Objects.NamedKeyValueList(TaskConnection.GetOperators())
+                return new Utils.Objects.NamedKeyValueList((IList)TaskConnection.GetOperators())
                     .ToBindingList();
             }
         }

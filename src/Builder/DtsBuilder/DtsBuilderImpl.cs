@@ -424,7 +424,7 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder
 
                     DtsTask uberSubplanTask = Package.Make<DtsTask>();
                     uberSubplanTask.FailParentOnFailure = false;
-                    CoreReportingSQLTask report = new ReportingExecuteTask{ Options = maintenancePlan.ReportOptions, Name = "Reporting task for-" + dtsSPlan.ID };
+                    ReportingExecuteTask report = new ReportingExecuteTask{ Options = maintenancePlan.ReportOptions, Name = "Reporting task for-" + dtsSPlan.ID };
 
                     uberSubplanTask.InnerObject = report;
                     // The reporting task's thread hint is the zero-based subplan position.

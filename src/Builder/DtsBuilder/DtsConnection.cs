@@ -67,7 +67,7 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
 			objectData.AppendChild(connectionManager);
 
             // Retain is always written as 0.
-            DtsCore.SaveProperty(connectionManager, "Retain", 0);
+            DtsCore.SaveProperty(connectionManager, "Retain", 0, DataType.EmptyFieldDataType);
 
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder {ConnectionString = coreConnection.ConnectionString};
 
@@ -81,7 +81,7 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
 		        XmlNode pwdNode = DtsCore.SaveProperty(connectionManager,
 		                                               PERSIST_Password,
 		                                               isLocal ? PERSIST_Password.ToLowerInvariant() : PERSIST_PWD,
-		                                               isLocal ? ScriptConsts.SingleQuotedStr(pwd) : pwd);
+		                                               isLocal ? ScriptConsts.SingleQuotedStr(pwd) : pwd, DataType.EmptyFieldDataType);
 		        XmlAttribute attribute = this.ElementNode.OwnerDocument.CreateAttribute("Sensitive");
 		        pwdNode.Attributes.Append(attribute);
 		        attribute.Value = "1";
@@ -92,7 +92,7 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
 		    builder.Remove(PERSIST_Password);
             builder.Remove(PERSIST_ApplicationName);
 
-            DtsCore.SaveProperty(connectionManager, PERSIST_ConnectionString, builder.ConnectionString);
+            DtsCore.SaveProperty(connectionManager, PERSIST_ConnectionString, builder.ConnectionString, DataType.EmptyFieldDataType);
 		}
 
 	    /// <summary>

@@ -15,16 +15,16 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder
             this.FilterKind = DtsFilterKind.Exclusion;
         }
 
-        [Dts(100, "LoggingMode")]
+        [DtsAttribute(100, "LoggingMode")]
         public DtsLoggingMode LoggingMode { get; set; }
 
-        [Dts(110, "FilterKind")]
+        [DtsAttribute(110, "FilterKind")]
         public DtsFilterKind FilterKind { get; set; }
 
         /// <summary>
         /// The event filter is stored as a string value of the DTS property.
         /// </summary>
-        [Dts(120, "EventFilter", DataType.DT_String)]
+        [DtsAttribute(120, "EventFilter", DataType.DT_String)]
         public String EventFilter { get; set; }
     }
 }

@@ -4,6 +4,7 @@ using Quest.MaintenancePlan.PL.Builder.DtsBuilder.DtsObject;
 using Quest.MaintenancePlan.PL.MaintenanceLink;
 using Quest.MaintenancePlan.PL.MaintenanceTask;
 using Quest.MaintenancePlan.Interfaces;
+using Quest.MaintenancePlan.Interfaces.Enumerations;
 using Quest.MaintenancePlan.Interfaces.Loggining;
 
 namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
@@ -100,8 +101,8 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
 			if (coreObject != null) {
 				this.Expression = coreObject.Expression;
 				this.LogicalAnd = coreObject.LogicalAnd;
-				this.EvalOp = coreObject.EvalOp;
-				this.Value = coreObject.Value;
+				this.EvalOp = (DtsPrecedenceEvalOp)coreObject.EvalOp;
+				this.Value = (DtsExecResult)coreObject.Value;
 				this.PrecedenceExecutable = coreObject.FromTask.ID;
 				this.ConstrainedExecutable = coreObject.ToTask.ID;
 
@@ -146,8 +147,8 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
 				base.InitializeInnerObject();
 				coreObject.Expression = this.Expression;
 				coreObject.LogicalAnd = this.LogicalAnd;
-				coreObject.EvalOp = this.EvalOp;
-				coreObject.Value = this.Value;
+				coreObject.EvalOp = (LinkConstraintType)this.EvalOp;
+				coreObject.Value = (CompletionType)this.Value;
 			}
 			else {
 				base.InitializeInnerObject();

@@ -1,4 +1,3 @@
-using Quest.MaintenancePlan.Common;
 using Quest.MaintenancePlan.Interfaces.Enumerations;
 using Quest.MaintenancePlan.PL.MaintenancePlan;
 using Quest.MaintenancePlan.PL.MaintenanceSubplan;

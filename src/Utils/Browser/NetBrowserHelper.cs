@@ -84,7 +84,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Browser
 
                     for (int i = 0; i < totalEntries; i++)
                     {
-                        IntPtr newIntPtr = new IntPtr(pBuf.ToInt32() + (i * Marshal.SizeOf(typeof(SERVER_INFO))));
+                        IntPtr newIntPtr = new IntPtr(pBuf.ToInt64() + (i * Marshal.SizeOf(typeof(SERVER_INFO))));
                         SERVER_INFO svrInfo = (SERVER_INFO)Marshal.PtrToStructure(newIntPtr, typeof(SERVER_INFO));
 
                         // Server names get a trailing separator, which GetChildNodes strips again.
@@ -153,10 +153,10 @@ namespace Quest.MaintenancePlan.PL.Utils.Browser
                     {
                         int structSize = Marshal.SizeOf(typeof(SHARE_INFO));
                         int current = 0;
-                        IntPtr currentPtr = pBuf.ToInt32() == 0 ? pBuf : new IntPtr(pBuf.ToInt32());
+                        IntPtr currentPtr = pBuf.ToInt64() == 0 ? pBuf : new IntPtr(pBuf.ToInt64());
                         while (current < entriesRead)
                         {
-                            IntPtr newIntPtr = new IntPtr(currentPtr.ToInt32());
+                            IntPtr newIntPtr = new IntPtr(currentPtr.ToInt64());
                             SHARE_INFO shInfo = (SHARE_INFO)Marshal.PtrToStructure(newIntPtr, typeof(SHARE_INFO));
                             // Exact comparison, so only plain disk shares are listed; printers,
                             // IPC, and any share with the Special bit set are skipped.
@@ -166,7 +166,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Browser
                             }
 
                             current++;
-                            currentPtr = new IntPtr(currentPtr.ToInt32() + structSize);
+                            currentPtr = new IntPtr(currentPtr.ToInt64() + structSize);
                         }
                     }
                 }

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Quest.MaintenancePlan.PL.Attributes;
 using Quest.MaintenancePlan.PL.Core;
 using Quest.MaintenancePlan.PL.Enumerations;
-using Quest.MaintenancePlan.PL.Persistence;
 using Quest.MaintenancePlan.PL.ResManager;
 using Quest.MaintenancePlan.PL.Utils;
 using Quest.MaintenancePlan.PL.Wizard;

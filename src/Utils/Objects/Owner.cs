@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 
 using Quest.MaintenancePlan.PL.Attributes;
-using Quest.MaintenancePlan.PL.Persistence;
 using Quest.MaintenancePlan.PL.ResManager;
 using Quest.MaintenancePlan.PL.Utils;
 using Quest.MaintenancePlan.PL.Wizard;

@@ -1,7 +1,6 @@
 using System;
 using Quest.MaintenancePlan.PL.Attributes;
 using Quest.MaintenancePlan.PL.Enumerations;
-using Quest.MaintenancePlan.PL.DataRead;
 
 
 namespace Quest.MaintenancePlan.PL.Utils.Objects

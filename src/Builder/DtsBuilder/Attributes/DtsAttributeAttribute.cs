@@ -17,12 +17,12 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder.Attributes
         /// DataType.EmptyFieldDataType.
         /// </summary>
         public DtsAttributeAttribute(int order, string attributeName) :
-            this(order, attributeName, null, FirstVersion, DataType.EmptyFieldDataType)
+            this(order, attributeName, null, FirstVersion, DtsBuilder.DataType.EmptyFieldDataType)
         {
         }
 
         public DtsAttributeAttribute(int order, string attributeName, int version) :
-            this(order, attributeName, null, version, DataType.EmptyFieldDataType)
+            this(order, attributeName, null, version, DtsBuilder.DataType.EmptyFieldDataType)
         {
         }
 

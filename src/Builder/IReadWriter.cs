@@ -1,0 +1,6 @@
+namespace Quest.MaintenancePlan.PL.Builder
+{
+    internal interface IReadWriter : IReader, IWriter
+    {
+    }
+}
