@@ -247,7 +247,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead
             {
                 // Reads only the cached server info and never triggers a server query; before the
                 // info is loaded this returns false.
-                return !ReferenceEquals(this.connectionServerInfo, null) && this.connectionServerInfo.CaseSensitive;
+                return !ReferenceEquals(this.connectionServerInfo, null) && !this.connectionServerInfo.CaseSensitive;
             }
             protected internal set
             {

@@ -73,7 +73,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead
             {
                 // Unlike the connection's own IgnoreCase, this reads ServerInfo and so may query
                 // the server, and it throws if that query fails.
-                return this.connection.ServerInfo.CaseSensitive;
+                return !this.connection.ServerInfo.CaseSensitive;
             }
             protected internal set
             {
