@@ -143,8 +143,8 @@ namespace Quest.MaintenancePlan.Interfaces.Enumerations
         BitsRC2_56 = 1,
         BitsRC2_112 = 2,
         BitsRC2_128 = 3,
-        Bits3DES_168 = 4,
-        BitsRC4_128 = 5,
+        BitsRC4_128 = 4,
+        Bits3DES_168 = 5,
         BitsAES_128 = 6,
         BitsAES_192 = 7,
         BitsAES_256 = 8
