@@ -133,7 +133,8 @@ namespace Quest.MaintenancePlan.PL.Core
         /// <summary>
         /// Children are written before the collection's own properties, as
         /// &lt;XMLElement&gt;List/&lt;XMLElement Type="full type
-        /// name"&gt;&lt;Property&gt;...&lt;/Property&gt;.
+        /// name"&gt;&lt;Property&gt;...&lt;/Property&gt;. DoNotSaveChild is tested first, because
+        /// AllowedItems may read the children from a server (a connection's databases).
         /// </summary>
         protected override void OnSaveToXML(XmlDocument doc)
         {
@@ -141,7 +142,7 @@ namespace Quest.MaintenancePlan.PL.Core
             if (rootNode == null)
                 return;
 
-            if (AllowedItems.Count > 0 && !DoNotSaveChild)
+            if (!DoNotSaveChild && AllowedItems.Count > 0)
             {
                 var allowedList = doc.CreateElement(XMLElement + PERSIST_COLLECTION_LIST);
                 

@@ -93,13 +93,14 @@ namespace Quest.MaintenancePlan.PL.Enumerations
     }
 
     /// <summary>
-    /// Kind of objects a task works on in a single database.
+    /// Kind of objects a task works on in a single database; Table and View are also the [type]
+    /// codes the table and view queries return.
     /// </summary>
     public enum ObjectSelectionType
     {
-        [DescriptionRes("TablesAndViews")] TableView = 0,
-        [DescriptionRes("Table")] Table = 1,
-        [DescriptionRes("View")] View = 2,
+        [DescriptionRes("Table")] Table = 0,
+        [DescriptionRes("View")] View = 1,
+        [DescriptionRes("TablesAndViews")] TableView = 2,
         Invalid = 3
     }
 

@@ -127,12 +127,14 @@ namespace Quest.MaintenancePlan.PL.Utils.BackupInfo
     }
 
     /// <summary>
-    /// Whether a job saver builds a new script (Save, also called Serialize) instead of parsing one.
+    /// Whether a job saver builds a new script (Save, also called Serialize) or parses one
+    /// (Deserialize).
     /// </summary>
     public enum SerializeMode
     {
         Serialize = 0,
-        Save = Serialize
+        Save = Serialize,
+        Deserialize = 1
     }
 }
 

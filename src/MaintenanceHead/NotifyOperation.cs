@@ -142,7 +142,11 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead
 				// Only a subplan parent supplies operators; any other parent gives an empty list.
 				if (Parent != null && Parent is MaintenanceSubplan.CoreMaintenanceSubplan)
 				{
-					return (string[])((MaintenanceSubplan.CoreMaintenanceSubplan)Parent).OperatorList;
+					IList list = ((MaintenanceSubplan.CoreMaintenanceSubplan)Parent).OperatorList;
+					string[] names = new string[list.Count];
+					for (int i = 0; i < names.Length; i++)
+						names[i] = ((NamedDescription)list[i]).Name;
+					return names;
 				}
 				return (new string[0]);
 			}

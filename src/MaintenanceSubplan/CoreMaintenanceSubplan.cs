@@ -262,6 +262,15 @@ N'@subplan_id nvarchar(4000)',
       }
 
       /// <summary>
+      /// The schedule is marked new with the subplan, so that it is added rather than updated.
+      /// </summary>
+      internal override void MarkNew()
+      {
+         base.MarkNew();
+         schedule.MarkNew();
+      }
+
+      /// <summary>
       /// OnAfterConstruction.
       /// </summary>
       protected override void OnAfterConstruction()

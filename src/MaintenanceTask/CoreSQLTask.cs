@@ -271,8 +271,8 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
         }
 
         /// <summary>
-        /// Double-checked lazy init under a lock on this instance. The type must carry at least one
-        /// DatabaseMaintenanceClass attribute, or attributes[0] throws.
+        /// Double-checked lazy init under a lock on this instance. A plain BackupTask, which carries
+        /// no DatabaseMaintenanceClass attribute, takes those of LiteSpeedBackupTask.
         /// </summary>
         protected Dictionary<SpecificCreate, string> GetTypeList()
         {
@@ -284,6 +284,8 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
                     {
                         listClass = new Dictionary<SpecificCreate, string>(2);
                         var attributes = (DatabaseMaintenanceClassAttribute[]) Attribute.GetCustomAttributes(GetType(), typeof (DatabaseMaintenanceClassAttribute), false);
+                        if (attributes.Length == 0 && this is BackupTask)
+                            attributes = (DatabaseMaintenanceClassAttribute[]) Attribute.GetCustomAttributes(typeof (LiteSpeedBackupTask), typeof (DatabaseMaintenanceClassAttribute), false);
                         if (attributes.Length > 1)
                         {
                             // The order of attributes from reflection is not guaranteed; Order 0
@@ -514,8 +516,8 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
             get
             {
                 CoreConnection connection = TaskConnection;
-                // With a connection, this returns the server's CaseSensitive flag directly.
-                return ReferenceEquals(connection, null) ? base.IgnoreCase : connection.ServerInfo.CaseSensitive;
+                // With a connection, this follows the server's case sensitivity.
+                return ReferenceEquals(connection, null) ? base.IgnoreCase : !connection.ServerInfo.CaseSensitive;
             }
             protected internal set
             {

@@ -29,7 +29,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
 	[ScriptTask(@"-MAINTDEL")]
 	[ClassDescriptionRes("FileCleanupTaskDesc")]
 	[BitmapRes("FileCleanupTaskImg", true)]
-	[BitmapRes("FileCleanupTaskIco")]
+	[BitmapRes("FileCleanupTaskIco", false)]
 	[ClassEditGUI("Quest.MaintenancePlan.dll", "Quest.MaintenancePlan.UI.EditForms.MaintenanceCleanupEditUI")]
 	[DatabaseMaintenanceClass(SpecificCreate.Native, "Microsoft.SqlServer.Management.DatabaseMaintenance.DbMaintenanceFileCleanupTask")]
 	[ClassEditControl("Quest.MaintenancePlan.dll", "Quest.MaintenancePlan.UI.EditControls.FileCleanupCtrl")]

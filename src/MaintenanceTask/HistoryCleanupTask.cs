@@ -625,7 +625,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
 				// Servers of major version 9 or lower get no subject argument.
 				var subject = TaskConnection.ServerMajorVersion <= 9
 									? string.Empty
-									: ScriptConsts.Format("@subject=N'{0}',", ScriptConsts.SingleQuotedStr(Subject));
+									: ScriptConsts.Format("@subject=N{0},", ScriptConsts.SingleQuotedStr(Subject));
 
 				foreach (var op in OperatorNotify)
 				{

@@ -678,6 +678,7 @@ where
 				{
 					try
 					{
+						conn.Open();
 						cmd.ExecuteNonQuery();
 					}
 					catch (Exception e)

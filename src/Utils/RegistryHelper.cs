@@ -487,7 +487,7 @@ namespace Quest.MaintenancePlan.PL.Utils
             bool retValue;
 
             string subPath = RelativePath(key);
-            bool relative = IsRelative(subPath);
+            bool relative = IsRelative(key);
 
             // With an empty path this falls back to a plain open, so nothing is created.
             if (canCreate && !String.IsNullOrEmpty(subPath))

@@ -1,3 +1,6 @@
+using System.Linq;
+using Quest.MaintenancePlan.Interfaces;
+using Quest.MaintenancePlan.Interfaces.Enumerations;
 using Quest.MaintenancePlan.PL.Utils.Objects;
 using Xunit;
 
@@ -30,6 +33,33 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal(LiteSpeedLicense.None, info.LiteSpeedDescription.License);
                 Assert.Equal(2, info.LiteSpeedDefaults.BackupThreads);
                 Assert.Equal(@"D:\Backup\", info.LiteSpeedDefaults.FileName);
+            }
+        }
+
+        [Fact]
+        public void ListsThePlansAndFindsAFreePlanName()
+        {
+            using (var server = standIn.NewServer())
+            {
+                var plans = server.MaintenancePlans;
+                Assert.Equal(new[] { "Maintenance Plan 1", "Nightly Backups" }, plans.Select(p => p.Name));
+                var legacy = plans[0];
+                Assert.True(legacy.Legacy);
+                Assert.Equal(RunResult.Unknown, legacy.LastRunResult);
+                var nightly = plans[1];
+                Assert.False(nightly.Legacy);
+                Assert.Equal("sa", nightly.Owner);
+                Assert.Equal(new System.DateTime(2024, 1, 5, 1, 30, 0), nightly.LastRunDate);
+                Assert.Equal(RunResult.Succeeded, nightly.LastRunResult);
+
+                var refreshed = ((IMPServer)server).Refresh(nightly);
+                Assert.Equal(nightly.ID, refreshed.ID);
+                Assert.Null(((IMPServer)server).Refresh(legacy));
+
+                string[] names;
+                Assert.Equal("Maintenance Plan 2", server.GetUniqPlanName(null, out names));
+                Assert.Contains("nightly backups", names);
+                Assert.Equal("Nightly Backups 1", server.GetUniqPlanName("Nightly Backups", out names));
             }
         }
     }

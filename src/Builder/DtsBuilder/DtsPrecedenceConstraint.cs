@@ -98,7 +98,7 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
         protected override void InitFromInnerObject() {
 			base.InitFromInnerObject();
 			CorePlanLink coreObject = this.InnerObject as CorePlanLink;
-			if (coreObject != null) {
+			if (coreObject != null && !this.Lock) {
 				this.Expression = coreObject.Expression;
 				this.LogicalAnd = coreObject.LogicalAnd;
 				this.EvalOp = (DtsPrecedenceEvalOp)coreObject.EvalOp;
@@ -141,6 +141,11 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
 					}
 						
 					coreObject.ToTask = (CorePlanTask)task;
+					// Kept as the inner object; locked so the new link's values are not copied over
+					// the loaded ones.
+					this.Lock = true;
+					this.InnerObject = coreObject;
+					this.Lock = false;
 				}
 				// The base initialisation runs only after the link exists, then the constraint
 				// values are copied onto it.

@@ -412,12 +412,12 @@ if object_id('tempdb..[#_41B818A3B324453A969CCB5406EEBA16]') is not null
             List<Element> result = new List<Element>();
 
             // Tables are added first and views second, so the child list keeps that order.
-            foreach (TableProperty tp in connection.QueryHelper.ExecuteList<TableProperty>(dbName))
+            foreach (TableProperty tp in connection.QueryHelper.ExecuteList<TableProperty>(new object[] { dbName }))
             {
                 result.Add(tp);
             }
 
-            foreach (ViewProperty vp in connection.QueryHelper.ExecuteList<ViewProperty>(dbName))
+            foreach (ViewProperty vp in connection.QueryHelper.ExecuteList<ViewProperty>(new object[] { dbName }))
             {
                 result.Add(vp);
             }

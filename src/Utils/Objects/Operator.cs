@@ -31,7 +31,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
             set
             {
-                DateTimeUtils.IntToDate(LastEmailDate, value);
+                LastEmailDate = DateTimeUtils.IntToDate(LastEmailDate, value);
             }
         }
 
@@ -44,7 +44,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
             set
             {
-                DateTimeUtils.IntToTime(LastEmailDate, value);
+                LastEmailDate = DateTimeUtils.IntToTime(LastEmailDate, value);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
             set
             {
-                DateTimeUtils.IntToDate(LastNetSendDate, value);
+                LastNetSendDate = DateTimeUtils.IntToDate(LastNetSendDate, value);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
             set
             {
-                DateTimeUtils.IntToTime(LastNetSendDate, value);
+                LastNetSendDate = DateTimeUtils.IntToTime(LastNetSendDate, value);
             }
         }
 
@@ -91,7 +91,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
             set
             {
-                DateTimeUtils.IntToDate(LastPagerDate, value);
+                LastPagerDate = DateTimeUtils.IntToDate(LastPagerDate, value);
             }
         }
 
@@ -104,7 +104,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
             set
             {
-                DateTimeUtils.IntToTime(LastPagerDate, value);
+                LastPagerDate = DateTimeUtils.IntToTime(LastPagerDate, value);
             }
         }
 

@@ -464,9 +464,9 @@ exec [msdb].{0}
                             // Always stored as UTF-8 with no byte order mark, which is one of the
                             // forms Read can decode.
                             ps[PackageReadWriter.DtsData].Value = encode.GetBytes(data);
-                            ps[PackageReadWriter.DtsFormat].Value = 0;
-                            // PackageType and VersionGUID come from the package XML itself, so a
-                            // package missing either property fails before anything is written.
+                            ps[PackageReadWriter.DtsFormat].Value = GetValue(root_node, "PackageFormatVersion", nsmng);
+                            // PackageFormatVersion, PackageType and VersionGUID come from the package
+                            // XML itself, so a package missing one fails before anything is written.
                             ps[PackageReadWriter.DtsType].Value = GetValue(root_node, "PackageType", nsmng);
                             ps[PackageReadWriter.DtsMajor].Value = maintenancePlan.CommitVersion.Major;
                             ps[PackageReadWriter.DtsMinor].Value = maintenancePlan.CommitVersion.Minor;
