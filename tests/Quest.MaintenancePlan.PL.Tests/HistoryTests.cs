@@ -43,7 +43,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 var details = server.GetHistoryDetail(run);
                 Assert.Equal(2, details.Length);
                 Assert.All(details, d => Assert.True(d.Succeeded));
-                Assert.Equal("Back Up Database Task (STANDIN). Databases: Sales, Inventory. Type: Full", details[0].Activity);
+                Assert.Equal("Back Up Database Task (STANDIN). Databases: Sales, HR. Type: Full", details[0].Activity);
             }
         }
 
