@@ -3,8 +3,7 @@ namespace Quest.MaintenancePlan.PL.Interfaces
     /// <summary>How an editor may treat the edited object</summary>
     public enum EditModeUI
     {
-        AllowEdit,
-        ReadOnly
+        AllowEdit
     }
 
     /// <summary>Something that can be edited in a dialog; true when the edit is accepted</summary>

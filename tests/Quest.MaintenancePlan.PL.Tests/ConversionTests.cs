@@ -64,7 +64,7 @@ namespace Quest.MaintenancePlan.PL.Tests
         }
 
         /// <summary>The old plan's job saved disabled.</summary>
-        private const string Disabled = @"set @JobID = N'b7e2d4c6-1a3f-4e59-8c70-2d1e0f9a8b02'\nexecute @retCode = msdb\.dbo\.sp_update_job @job_id = @JobID,\n" +
+        private const string Disabled = @"set @JobID = 'b7e2d4c6-1a3f-4e59-8c70-2d1e0f9a8b02'\nexecute @retCode = msdb\.dbo\.sp_update_job @job_id = @JobID,\n" +
             @" @new_name = N'[^']*',\n @enabled = 0,";
 
         [Fact]
@@ -78,7 +78,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal("9B3F7D22-4E18-4A6C-B0F5-1C2D3E4F5002", plan.ID);
                 var sent = standIn.Log().Substring(mark);
                 Assert.Contains("update msdb.dbo.sysdbmaintplans set\n plan_name = N'Maintenance Plan 1',", sent);
-                Assert.Contains("sp_delete_job @job_id = N'b7e2d4c6-1a3f-4e59-8c70-2d1e0f9a8b02'", sent);
+                Assert.Contains("sp_delete_job @job_id = 'b7e2d4c6-1a3f-4e59-8c70-2d1e0f9a8b02'", sent);
                 Assert.Contains("xp_slssqlmaint", sent);
 
                 // The old plan renamed and disabled, a new package plan in its place.

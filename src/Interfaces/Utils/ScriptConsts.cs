@@ -87,11 +87,11 @@ namespace Quest.MaintenancePlan.Interfaces.Utils
         }
 
         /// <summary>
-        /// A GUID text as a T-SQL literal, without braces.
+        /// A GUID text as a quoted T-SQL literal, without braces (callers add N where they want it).
         /// </summary>
         public static string GuidToID(string id)
         {
-            return "N" + SingleQuotedStr((id ?? string.Empty).Trim().Trim('{', '}'));
+            return SingleQuotedStr((id ?? string.Empty).Trim().Trim('{', '}'));
         }
 
         /// <summary>
