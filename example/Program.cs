@@ -8,7 +8,6 @@ using Quest.MaintenancePlan.PL.MaintenanceLink;
 using Quest.MaintenancePlan.PL.MaintenancePlan;
 using Quest.MaintenancePlan.PL.MaintenanceSubplan;
 using Quest.MaintenancePlan.PL.MaintenanceTask;
-using Quest.MaintenancePlan.PL.Utils.Objects;
 
 /// <summary>
 /// Usage: Example.exe SERVER LOGIN PASSWORD. Describes the server and its plans, builds a plan,
@@ -56,10 +55,8 @@ internal static class Program
             foreach (CorePlanTask task in subplan.AllowedItems)
                 Console.WriteLine("-- {0}\n{1}", task.Name, task.SqlBatchCommands);
 
-            // The plan list is read from the server; a server that does not list the new plan yet
-            // leaves Save() without a description, so the plan's own one is used to open it.
-            var saved = ((IPlanEdit)plan).Save() ?? new MaintenanceDescription(new Guid(plan.ID), plan.Name, plan.Owner,
-                plan.CreateDate, server.ServerMajorVersion, plan.CreateOldStyle, DateTime.MinValue, RunResult.Unknown, server);
+            // Save() returns the saved plan as the server lists it.
+            var saved = ((IPlanEdit)plan).Save();
             var opened = (CoreMaintenancePlan)server.LoadPlan(saved);
             Console.WriteLine("Opened {0} ({1}):", opened.Name, opened.ID);
             foreach (var sub in opened.SubPlanList)

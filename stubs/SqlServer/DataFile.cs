@@ -1,6 +1,6 @@
 // Stand-in for SQL Server (not a database engine): the answers it gives, read from the data file
 // (its format is described at the top of server.xml), and the package store behind
-// sp_ssis_/sp_dts_ putpackage, getpackage and deletepackage.
+// sp_ssis_/sp_dts_ putpackage, getpackage, deletepackage and sp_maintplan_delete_plan.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,14 +69,18 @@ namespace Stubs
             return new Answer { Source = "no entry matched: empty answer" };
         }
 
-        static Answer Build(XElement e, Regex rx, Match m, Request req)
+        Answer Build(XElement e, Regex rx, Match m, Request req)
         {
-            string Sub(string s) => Regex.Replace(s, @"\$\{(\w+)\}", x =>
+            string Sub(string s, Dictionary<string, string> package = null) => Regex.Replace(s, @"\$\{(\w+)\}", x =>
             {
                 string n = x.Groups[1].Value;
+                if (package != null && package.TryGetValue(n, out string v)) return v;
                 if (rx.GroupNumberFromName(n) >= 0) return m.Groups[n].Value;
                 return n == "login" ? req.Login : n == "database" ? req.Database : n == "app" ? req.App : x.Value;
             });
+            object[] Cells(ResultSet rs, XElement r, Dictionary<string, string> package)
+                => r.Elements().Select((v, i) => v.Name == "null" ? null : rs.Columns[i].Type.FromText(Sub(v.Value, package))).ToArray();
+            string Filter(XElement r, string name) => r.Attribute(name) == null ? null : Sub((string)r.Attribute(name));
             var a = new Answer { Source = "entry at line " + ((IXmlLineInfo)e).LineNumber };
             if (e.Attribute("rows") != null) a.Rows = (long)e.Attribute("rows");
             foreach (var x in e.Elements())
@@ -87,8 +91,16 @@ namespace Stubs
                         var rs = new ResultSet();
                         foreach (var c in x.Elements("column"))
                             rs.Columns.Add(new Column { Name = (string)c.Attribute("name") ?? "", Type = SqlType.Parse((string)c.Attribute("type")) });
-                        foreach (var r in x.Elements("row"))
-                            rs.Rows.Add(r.Elements().Select((v, i) => v.Name == "null" ? null : rs.Columns[i].Type.FromText(Sub(v.Value))).ToArray());
+                        foreach (var r in x.Elements())
+                        {
+                            if (r.Name == "row") rs.Rows.Add(Cells(rs, r, null));
+                            else if (r.Name == "packages")
+                            {
+                                var kept = Store.Listed(Filter(r, "name"), Filter(r, "id"));
+                                if ((bool?)r.Attribute("count") == true) rs.Rows.Add(new[] { rs.Columns[0].Type.FromText(kept.Count.ToString(CultureInfo.InvariantCulture)) });
+                                else rs.Rows.AddRange(kept.Select(p => Cells(rs, r, p)));
+                            }
+                        }
                         // A char or binary column whose values do not fit its length is sent as (max).
                         for (int i = 0; i < rs.Columns.Count; i++)
                         {
@@ -119,10 +131,15 @@ namespace Stubs
     /// folder and handed back by the matching getpackage. The procedures are recognised in an RPC
     /// by name, in the statement of an sp_executesql RPC, in a batch "exec sp_executesql N'...'" and
     /// in a plain batch "exec [msdb].[dbo].[sp_..._deletepackage] @name = N'..', @folderid = '..'".
+    /// A package put here is listed as a plan (<see cref="Listed"/>) until it is deleted, also by
+    /// "sp_maintplan_delete_plan @plan_id = N'..'" with its id anywhere in a batch or call.
     /// </summary>
     sealed class PackageStore
     {
         readonly Dictionary<string, byte[]> packages = new Dictionary<string, byte[]>();
+        // The plan row of each package put here, by the same key: name, id, createdate and owner.
+        readonly Dictionary<string, Dictionary<string, string>> listed = new Dictionary<string, Dictionary<string, string>>();
+        static readonly Regex DeletePlan = new Regex(@"sp_maintplan_delete_plan\]?\s+@plan_id\s*=\s*N?'(?<id>[^']*)'", RegexOptions.IgnoreCase);
         static readonly Regex Proc = new Regex(@"exec(?:ute)?\s+(?:\[?\w*\]?\s*\.\s*)*\[?sp_(?:ssis|dts)_(?<op>put|get|delete)package\]?", RegexOptions.IgnoreCase);
         static readonly Regex ExecuteSql = new Regex(@"^\s*exec(?:ute)?\s+(?:\[?\w*\]?\s*\.\s*)*\[?sp_executesql\]?", RegexOptions.IgnoreCase);
         static readonly Regex Arg = new Regex(@"\G\s*(?:(?<n>@\w+)\s*=\s*)?(?<v>N'(?:[^']|'')*'|'(?:[^']|'')*'|0x[0-9A-F]*|@\w+|[-+]?\d[\d.]*|NULL)\s*(?<c>,)?", RegexOptions.IgnoreCase);
@@ -134,10 +151,19 @@ namespace Stubs
 
         public void Put(string name, string folder, byte[] data) { lock (packages) packages[Key(name, folder)] = data; }
 
-        /// <summary>Answers getpackage and putpackage calls; deletepackage calls are carried out and null returned, as for anything else.</summary>
+        /// <summary>The plan rows of the packages put here, those with the name or id given (ignoring case).</summary>
+        public List<Dictionary<string, string>> Listed(string name, string id)
+        {
+            lock (packages)
+                return listed.Values.Where(p => (name == null || string.Equals(p["name"], name, StringComparison.OrdinalIgnoreCase))
+                    && (id == null || string.Equals(p["id"], id, StringComparison.OrdinalIgnoreCase))).ToList();
+        }
+
+        /// <summary>Answers getpackage and putpackage calls; deletepackage and sp_maintplan_delete_plan calls are carried out and null returned, as for anything else.</summary>
         public Answer Answer(Request req, Action<string> log)
         {
             string stmt = req.Text;
+            foreach (Match dm in DeletePlan.Matches(stmt)) DropPlan(dm.Groups["id"].Value, log);
             var vars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             string proc = req.Proc?.Split('.').Last().Trim('[', ']');
             if (proc != null && proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) && req.Params.Count > 0)
@@ -148,7 +174,7 @@ namespace Stubs
             else if (proc != null)
             {
                 var op = Regex.Match(proc, @"^sp_(?:ssis|dts)_(put|get|delete)package$", RegexOptions.IgnoreCase);
-                return op.Success ? Do(op.Groups[1].Value.ToLowerInvariant(), req.Params.ToDictionary(p => p.Name, p => p.Value, StringComparer.OrdinalIgnoreCase), log) : null;
+                return op.Success ? Do(op.Groups[1].Value.ToLowerInvariant(), req.Params.ToDictionary(p => p.Name, p => p.Value, StringComparer.OrdinalIgnoreCase), req.Login, log) : null;
             }
             else if (ExecuteSql.IsMatch(stmt))
             {
@@ -168,12 +194,24 @@ namespace Stubs
                 var named = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < args.Count; i++)
                     if (args[i].Key != null || i < names.Length) named[args[i].Key ?? names[i]] = args[i].Value;
-                answer = Do(op, named, log) ?? answer;
+                answer = Do(op, named, req.Login, log) ?? answer;
             }
             return answer;
         }
 
-        Answer Do(string op, Dictionary<string, object> args, Action<string> log)
+        /// <summary>sp_maintplan_delete_plan: the packages put here with the plan's id are deleted.</summary>
+        void DropPlan(string id, Action<string> log)
+        {
+            lock (packages)
+                foreach (var key in listed.Where(p => string.Equals(p.Value["id"], id, StringComparison.OrdinalIgnoreCase)).Select(p => p.Key).ToList())
+                {
+                    log("-- package store: delete plan " + id + ": package '" + listed[key]["name"] + "'");
+                    listed.Remove(key);
+                    packages.Remove(key);
+                }
+        }
+
+        Answer Do(string op, Dictionary<string, object> args, string login, Action<string> log)
         {
             args.TryGetValue("@name", out object name);
             args.TryGetValue("@folderid", out object folder);
@@ -182,6 +220,7 @@ namespace Stubs
             {
                 if (op == "delete")
                 {
+                    listed.Remove(key);
                     log("-- package store: delete '" + name + "' in folder " + folder + (packages.Remove(key) ? "" : " (was not there)"));
                     return null;
                 }
@@ -189,6 +228,15 @@ namespace Stubs
                 {
                     args.TryGetValue("@packagedata", out object data);
                     var bytes = data as byte[] ?? (data is string s ? SqlType.Hex(s) : new byte[0]);
+                    args.TryGetValue("@id", out object id);
+                    args.TryGetValue("@createdate", out object created);
+                    // A package seeded by the data file is listed by its entries, also when put again.
+                    if (!packages.ContainsKey(key) || listed.ContainsKey(key))
+                        listed[key] = new Dictionary<string, string>
+                        {
+                            ["name"] = Convert.ToString(name), ["id"] = Convert.ToString(id), ["owner"] = login,
+                            ["createdate"] = created is DateTime d ? d.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : Convert.ToString(created)
+                        };
                     packages[key] = bytes;
                     return new Answer { Source = "package store: put '" + name + "' in folder " + folder + " (" + bytes.Length + " bytes)" };
                 }

@@ -139,8 +139,10 @@ namespace Quest.MaintenancePlan.PL.Tests
                 remote.Parent = plan;
                 plan.SubPlanList[0].AllowedItems.OfType<TSQLExecuteTask>().Single().TaskConnectionName = "Reports";
                 var mark = standIn.Log().Length;
-                ((IPlanEdit)plan).Save();
+                var saved = ((IPlanEdit)plan).Save();
                 Assert.False(plan.IsNew);
+                Assert.Equal("JB package plan", saved.Name);
+                Assert.Equal(new Guid(plan.ID), saved.ID);
                 var log = standIn.Log().Substring(mark);
                 Assert.Contains("@dtsName=N'JB package plan',@dtsID='" + plan.ID + "'", log);
                 Assert.Contains("@dtsFormat=3,@dtsType=6", log);
@@ -151,7 +153,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Contains("@active_start_time = 13000,", log);
                 Assert.Contains("/SQL \"Maintenance Plans\\JB package plan\" /set \"\\Package\\Subplan_1.Disable;false\"", log);
 
-                var opened = (CoreMaintenancePlan)server.LoadPlan(Described(server, plan));
+                var opened = (CoreMaintenancePlan)server.LoadPlan(saved);
                 Assert.False(((IPlanEdit)opened).IsChanged());
                 Assert.Equal("secret", opened.ConnectionList[1].Password);
                 Assert.Equal(Xml(plan, Assigned + "|" + JobRows), Xml(opened, Assigned + "|" + JobRows));
