@@ -824,10 +824,12 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead
                             this.monthly.OfDay = false;
                             value = FreqTypes.Monthly;
                         }
+                        else if (value == FreqTypes.Monthly)
+                            this.monthly.OfDay = true;
 
                         // MonthlyRelative has no ScheduleSubType counterpart, so it is mapped to
-                        // Monthly with OfDay cleared before the parse; a relative monthly schedule
-                        // is therefore stored as Monthly plus OfDay == false. A FreqTypes value
+                        // Monthly with OfDay cleared before the parse (Monthly sets it); a relative monthly
+                        // schedule is therefore stored as Monthly plus OfDay == false. A FreqTypes value
                         // not listed in this switch leaves both type fields unchanged.
                         this.scheduleSubTypeValue =
                             (ScheduleSubType)Enum.Parse(typeof(ScheduleSubType), value.ToString());

@@ -334,14 +334,17 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead
         public IPlanEdit CreateLike(IPlan plan)
         {
             // The copy is loaded from the existing plan and then marked new, with new plan and
-            // subplan ids (given again on save), so that saving creates a separate plan.
+            // subplan ids and no jobs (given again on save), so that saving creates a separate plan.
             CoreMaintenancePlan oPlan = this.Open(plan) as CoreMaintenancePlan;
             if (oPlan != null)
             {
                 oPlan.MarkNew();
                 oPlan.ID = Guid.NewGuid().ToString();
                 foreach (CoreMaintenanceSubplan subplan in oPlan.AllowedItems)
+                {
                     subplan.ID = string.Empty;
+                    subplan.JobID = string.Empty;
+                }
             }
             return oPlan;
         }

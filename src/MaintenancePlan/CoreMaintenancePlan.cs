@@ -1188,7 +1188,7 @@ namespace Quest.MaintenancePlan.PL.MaintenancePlan
           // When a package-style plan has been renamed, the package stored under the old name is
           // deleted, and every subplan is marked changed so that it is written again under the new
           // name.
-          if ((!String.IsNullOrEmpty(OriginalName)) && (!OriginalName.Equals(Name)))
+          if (!IsNew && (!String.IsNullOrEmpty(OriginalName)) && (!OriginalName.Equals(Name)))
           {
             MarkChildChanged();
             sql.AppendFormat("exec [msdb].{0} @name = N{1}, @folderid = '{2}'\n", "%PACKAGE_DELETE%",

@@ -1230,7 +1230,8 @@ N'@subplan_id nvarchar(4000)',
             sql.AppendFormat(" @delete_level = {0}\n", (int)AutomaticalyDelete.Action);
             sql.AppendLine(ElementMapping.csRollbackScript);
             // The schedule is scripted right after the job exists, because later statements use
-            // @JobID, and the subplan update uses @ScheduleID.
+            // @JobID, and the subplan update uses @ScheduleID. It takes the job's final name.
+            Schedule.Name = ExtendName;
             Schedule.GenerateScript(sql);
             if (IsNew)
             {

@@ -548,8 +548,8 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
             {
                 // The newest backup set for the database is located, and its position is passed as
                 // FILE to VERIFYONLY. An error is raised if msdb has no row for the database.
-                sql.AppendFormat( "\r\ndeclare @backupSetId as int\r\nselect @backupSetId = position \r\nfrom msdb..backupset \r\nwhere database_name = N{0} and backup_set_id = (\r\n  select max(backup_set_id) \r\n  from msdb..backupset \r\n  where database_name=N{0}\r\n)\r\nif @backupSetId is null \r\n  begin raiserror(N'Verify failed. Backup information for database {2} not found.', 16, 1) \r\nend\r\nRESTORE VERIFYONLY FROM {1}",
-                    ScriptConsts.SingleQuotedStr( database.Name ), destination, ScriptConsts.EscapeString( ScriptConsts.SingleQuotedStr( database.Name ) ) );
+                sql.AppendFormat( "\r\ndeclare @backupSetId as int\r\nselect @backupSetId = position \r\nfrom msdb..backupset \r\nwhere database_name = N{0} and backup_set_id = (\r\n  select max(backup_set_id) \r\n  from msdb..backupset \r\n  where database_name=N{0}\r\n)\r\nif @backupSetId is null \r\n  begin raiserror(N'Verify failed. Backup information for database '{0}' not found.', 16, 1) \r\nend\r\nRESTORE VERIFYONLY FROM {1}",
+                    ScriptConsts.SingleQuotedStr( database.Name ), destination );
                 sql.Append( " WITH FILE = @backupSetId, NOUNLOAD, NOREWIND\nGO" );
             }
             sql.Append( "\n" );

@@ -237,7 +237,13 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Contains("@job_name = N'JB like plan.Subplan_1'", script);
                 Assert.DoesNotContain("5E1C1F0A-2B6D-4C51-9D0B-6A7E52B1C001", script);
                 Assert.DoesNotContain("C4D3B2A1-6F5E-4D3C-8B2A-1F0E9D8C7B01", script);
+                Assert.DoesNotContain("N'Nightly Backups'", script);
                 Assert.Contains("sp_add_jobschedule", script);
+                // Saved again, the copy's subplan is rebuilt in its own job, never in the source's.
+                ((CoreMaintenanceSubplan)like.SubPlanList[0]).Description = "changed";
+                mark = standIn.Log().Length;
+                ((IPlanEdit)like).Save();
+                Assert.DoesNotContain("7A2B4C6D-8E9F-4A1B-9C2D-3E4F5A6B7C01", standIn.Log().Substring(mark).ToUpperInvariant());
             }
         }
 

@@ -187,9 +187,9 @@ namespace Quest.MaintenancePlan.PL.Tests
                     task.DatabaseSelectionType = type;
                     return task.GatherDatabases().Cast<string>().ToArray();
                 };
-                Assert.Equal(9, gather(DatabaseSelectionType.AllDatabases).Length);
+                Assert.Equal(10, gather(DatabaseSelectionType.AllDatabases).Length);
                 Assert.Equal(new[] { "master", "model", "msdb" }, gather(DatabaseSelectionType.SystemDatabases));
-                Assert.Equal(new[] { "HR", "Reporting", "Sales", "SalesArchive", "Staging", "Warehouse" }, gather(DatabaseSelectionType.AllUserDatabases));
+                Assert.Equal(new[] { "HR", "O'Brien", "Reporting", "Sales", "SalesArchive", "Staging", "Warehouse" }, gather(DatabaseSelectionType.AllUserDatabases));
 
                 task.IncludeMask = new ArrayList { "Sales*", "?R" };
                 Assert.Equal(new[] { "HR", "Sales", "SalesArchive" }, gather(DatabaseSelectionType.Wildcard));

@@ -71,6 +71,10 @@ namespace Quest.MaintenancePlan.PL.Tests
                 new TimeSpan(1, 0, 0), new TimeSpan(21, 0, 0), End);
             Assert.StartsWith("Occurs every 2 month(s) on the last weekday of that month every 4 hour(s) between " + T(1) + " and " + T(21) + ".",
                 schedule.ToString());
+
+            Set(schedule, FreqTypes.Monthly, 15, 3, FreqSubDayTypes.At, 0, 0, new TimeSpan(22, 0, 0), day, ScheduleUtil.ActiveEndLastDate);
+            Assert.Equal(FreqTypes.Monthly, schedule.FrequencyTypes);
+            Assert.StartsWith("Occurs every 3 month(s) on day 15 of that month at " + T(22) + ".", schedule.ToString());
         }
 
         [Fact]
@@ -86,7 +90,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                     new TimeSpan(1, 0, 0), new TimeSpan(21, 0, 0), End);
                 var mark = standIn.Log().Length;
                 ((IPlanEdit)plan).Save();
-                Assert.Contains(" @enabled = 1,\n @freq_type = 32,\n @freq_interval = 9,\n @freq_subday_type = 8,\n @freq_subday_interval = 4,\n" +
+                Assert.Contains(" @name = N'JC schedule plan.Monthly',\n @enabled = 1,\n @freq_type = 32,\n @freq_interval = 9,\n @freq_subday_type = 8,\n @freq_subday_interval = 4,\n" +
                     " @freq_relative_interval = 16,\n @freq_recurrence_factor = 2,\n @active_start_date = 20240101,\n @active_start_time = 10000,\n" +
                     " @active_end_date = 20241231,\n @active_end_time = 210000\n", standIn.Log().Substring(mark));
 

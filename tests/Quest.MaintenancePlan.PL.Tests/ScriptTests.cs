@@ -50,6 +50,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 var backupSql = sql(typeof(LiteSpeedBackupTask));
                 Assert.Contains("BACKUP DATABASE [Sales] TO", backupSql);
                 Assert.Contains("raiserror(N'Verify failed. Backup information for database ''Sales'' not found.', 16, 1)", backupSql);
+                Assert.Contains("raiserror(N'Verify failed. Backup information for database ''O''Brien'' not found.', 16, 1)", backupSql);
                 Assert.Contains("RESTORE VERIFYONLY FROM DISK = N'", backupSql);
                 Assert.Contains("' WITH FILE = @backupSetId, NOUNLOAD, NOREWIND", backupSql);
                 Assert.Contains("msdb.dbo.sp_delete_backuphistory", sql(typeof(HistoryCleanupTask)));
