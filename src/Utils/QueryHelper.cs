@@ -207,7 +207,7 @@ namespace Quest.MaintenancePlan.PL.Utils
 
 		private IBackupMediaSet getLiteSpeedBackupContent(IBackupMedia media)
 		{
-			var mediaLocation = string.Format(Queries.Queries.BackupLiteSpeedContent2k, media.PhysicalLocation);
+			var mediaLocation = string.Format(Queries.Queries.BackupLiteSpeedContent2k, ScriptConsts.EscapeString(media.PhysicalLocation));
 			connection.Connect();
 
 			BackupMediaSet mediaSet;

@@ -23,7 +23,7 @@ namespace Quest.MaintenancePlan.PL.Tests
         {
             using (var server = standIn.NewServer())
             {
-                var browser = new SQLBrowserHelper(server.LocalServerConnection) { Mask = "*.bak" };
+                var browser = new SQLBrowserHelper(server.LocalServerConnection) { Mask = "*.bak| |" };
                 var prefix = "[" + standIn.DataSource + "]";
                 Assert.Equal(new[] { prefix + "C$", prefix + "D$" }, browser.GetRoots().Select(n => n.Text));
 

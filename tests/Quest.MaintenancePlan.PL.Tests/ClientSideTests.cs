@@ -43,14 +43,15 @@ namespace Quest.MaintenancePlan.PL.Tests
                 var subplan = (CoreMaintenanceSubplan)plan.MakeNew();
                 var backup = (CorePlanTask)subplan.MakeNew(typeof(LiteSpeedBackupTask));
                 backup.DatabaseSelectionType = DatabaseSelectionType.SpecifiedDatabases;
-                backup.SelectedDatabases = new ArrayList { "Sales", "master" };
+                var names = new[] { "Sales", "master" }.Concat(Enumerable.Range(1, 200).Select(i => "Archive" + i)).ToArray();
+                backup.SelectedDatabases = new ArrayList(names);
                 backup.Exclude = ExcludeMode.ExcludeOffline;
                 var sent = standIn.Log().Length;
                 ((IPlanEdit)plan).Save();
 
                 var step = Regex.Match(standIn.Log().Substring(sent), @"@step_name=N'Quest db info',.*?@command=N'((?:[^']|'')*)'", RegexOptions.Singleline);
                 var item = new BaseJobSaver(step.Groups[1].Value.Replace("''", "'"), SerializeMode.Deserialize).Items.Single();
-                Assert.Equal(new[] { "Sales", "master" }, item.Databases.Cast<string>());
+                Assert.Equal(names, item.Databases.Cast<string>());
                 Assert.Equal(BackupInfoDatabaseSelectionType.Specific, item.BackupInfoDatabaseSelectionType);
                 Assert.Equal(new object[] { standIn.DataSource, false, true, false },
                     new object[] { item.Server, item.IsNative, item.DatabasesOfflineExcluded, item.DatabasesExcluded });

@@ -41,6 +41,8 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal(new object[] { "Sales full", PlanBackupType.Complete, 1, 52428800L, DateTime.MinValue },
                     new object[] { full.Name, full.Type, full.Position, full.NativeSize, full.Expiration });
                 Assert.Equal(PlanBackupType.Differential, media.BackupContentSet[1].Type);
+                connection.QueryHelper.GetMediaSet(new BackupDevice("obrien", @"D:\Backup\O'Brien.bak", LiteSpeedBackupDeviceType.File));
+                Assert.Contains(@"@filename = N'D:\Backup\O''Brien.bak'", standIn.Log());
 
                 var task = NewTask<BackupTask>(server);
                 task.BackupPhisycalDestinationType = EnumBackupDeviceType.Disk;
@@ -75,6 +77,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal(new[] { "DBA Team", "Night Shift" }, operators.Select(o => o.Name));
                 Assert.Equal(new object[] { "1", "dba@standin.local", true }, new object[] { operators[0].ID, operators[0].EmailAddress, operators[0].Enabled });
                 Assert.False(operators[1].Enabled);
+                Assert.Equal(new[] { TimeSpan.FromHours(9), TimeSpan.FromHours(18) }, new[] { operators[0].WeekdayPagerStartTime, operators[0].SundayPagerEndTime });
 
                 var task = NewTask<NotifyOperatorTask>(server);
                 Assert.Equal(new[] { "Maintenance", "Alerts", "DefaultProfile" }, task.ProfileList.Select(p => p.Name));

@@ -43,13 +43,12 @@ namespace Quest.MaintenancePlan.PL.Utils.BackupInfo
 			byte[] compressedBuffer = ConvertToBytes( source );
 			MemoryStream copressBuffer = new MemoryStream( compressedBuffer );
 			GZipStream compression = new GZipStream( copressBuffer, CompressionMode.Decompress );
-			// Decompressed data larger than bufferSize (4096 by default) overflows the buffer and
-			// Read throws.
-			byte[] buffer = new byte[bufferSize];
-			int length = ReadAllBytesFromStream( compression, buffer );
+			// The whole decompressed stream is read, bufferSize (4096 by default) bytes at a time.
+			MemoryStream buffer = new MemoryStream();
+			compression.CopyTo( buffer, bufferSize );
 			compression.Close();
 			copressBuffer.Close();
-			copressBuffer = new MemoryStream( buffer, 0, length );
+			copressBuffer = new MemoryStream( buffer.ToArray() );
 			BinaryReader reader = new BinaryReader( copressBuffer );
 			// Reads the length prefix that BinaryWriter.Write(string) added when serializing.
 			string convertString = reader.ReadString();

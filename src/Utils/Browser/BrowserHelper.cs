@@ -42,7 +42,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Browser
                 // Non-blank entries keep any surrounding spaces.
                 if (!string.IsNullOrEmpty(value))
                 {
-                    ArrayList list = ArrayList.Adapter(value.Split('|'));
+                    ArrayList list = new ArrayList(value.Split('|'));
 
                     for (int i = list.Count - 1; i > -1; i--)
                     {

@@ -127,6 +127,51 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         }
 
         /// <summary>
+        /// The pager window columns are HHMMSS ints, as the Agent keeps its times.
+        /// </summary>
+        [DataField("saturday_pager_end_time")]
+        internal int saturday_pager_end_time
+        {
+            get { return DateTimeUtils.TimeSpanToInt(SaturdayPagerEndTime); }
+            set { SaturdayPagerEndTime = DateTimeUtils.IntToTimeSpan(value); }
+        }
+
+        [DataField("saturday_pager_start_time")]
+        internal int saturday_pager_start_time
+        {
+            get { return DateTimeUtils.TimeSpanToInt(SaturdayPagerStartTime); }
+            set { SaturdayPagerStartTime = DateTimeUtils.IntToTimeSpan(value); }
+        }
+
+        [DataField("sunday_pager_end_time")]
+        internal int sunday_pager_end_time
+        {
+            get { return DateTimeUtils.TimeSpanToInt(SundayPagerEndTime); }
+            set { SundayPagerEndTime = DateTimeUtils.IntToTimeSpan(value); }
+        }
+
+        [DataField("sunday_pager_start_time")]
+        internal int sunday_pager_start_time
+        {
+            get { return DateTimeUtils.TimeSpanToInt(SundayPagerStartTime); }
+            set { SundayPagerStartTime = DateTimeUtils.IntToTimeSpan(value); }
+        }
+
+        [DataField("weekday_pager_end_time")]
+        internal int weekday_pager_end_time
+        {
+            get { return DateTimeUtils.TimeSpanToInt(WeekdayPagerEndTime); }
+            set { WeekdayPagerEndTime = DateTimeUtils.IntToTimeSpan(value); }
+        }
+
+        [DataField("weekday_pager_start_time")]
+        internal int weekday_pager_start_time
+        {
+            get { return DateTimeUtils.TimeSpanToInt(WeekdayPagerStartTime); }
+            set { WeekdayPagerStartTime = DateTimeUtils.IntToTimeSpan(value); }
+        }
+
+        /// <summary>
         /// No DataField, so loading never sets this. It also raises no change notification.
         /// </summary>
         public bool Checked { get; set; }
@@ -287,10 +332,9 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         }
 
         /// <summary>
-        /// The six pager window times are read straight from their columns. Nothing checks that a
-        /// start time comes before its end time.
+        /// The six pager window times are read from their HHMMSS columns through the members
+        /// above. Nothing checks that a start time comes before its end time.
         /// </summary>
-        [DataField("saturday_pager_end_time")]
         public TimeSpan SaturdayPagerEndTime
         {
             get
@@ -307,7 +351,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
         }
 
-        [DataField("saturday_pager_start_time")]
         public TimeSpan SaturdayPagerStartTime
         {
             get
@@ -324,7 +367,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
         }
 
-        [DataField("sunday_pager_end_time")]
         public TimeSpan SundayPagerEndTime
         {
             get
@@ -341,7 +383,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
         }
 
-        [DataField("sunday_pager_start_time")]
         public TimeSpan SundayPagerStartTime
         {
             get
@@ -358,7 +399,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
         }
 
-        [DataField("weekday_pager_end_time")]
         public TimeSpan WeekdayPagerEndTime
         {
             get
@@ -375,7 +415,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             }
         }
 
-        [DataField("weekday_pager_start_time")]
         public TimeSpan WeekdayPagerStartTime
         {
             get
