@@ -117,13 +117,6 @@ namespace Quest.MaintenancePlan.PL.Tests
             return doc.OuterXml;
         }
 
-        private static IPlan Described(CoreServer server, CoreMaintenancePlan plan)
-        {
-            // The stand-in's plan list holds only the plans of its data file, so Save() finds no
-            // description of a plan saved here; the caller's own description of it is used.
-            return new MaintenanceDescription(new Guid(plan.ID), plan.Name, plan.Owner, plan.CreateDate, 10, plan.CreateOldStyle, DateTime.MinValue, RunResult.Unknown, server);
-        }
-
         [Fact]
         public void SavesAPackagePlanAndOpensItAgain()
         {
@@ -168,8 +161,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 var plan = (CoreMaintenancePlan)server.CreatePlan();
                 plan.Name = "JB plain backup plan";
                 plan.MakeNew<CoreMaintenanceSubplan>().MakeNew(typeof(BackupTask));
-                ((IPlanEdit)plan).Save();
-                var opened = (CoreMaintenancePlan)server.LoadPlan(Described(server, plan));
+                var opened = (CoreMaintenancePlan)server.LoadPlan(((IPlanEdit)plan).Save());
                 Assert.IsType<LiteSpeedBackupTask>(opened.SubPlanList[0].AllowedItems.Single());
             }
         }
@@ -253,9 +245,9 @@ namespace Quest.MaintenancePlan.PL.Tests
             using (var server = standIn.NewServer())
             {
                 var plan = Build(server, "JB removed plan", false);
-                ((IPlanEdit)plan).Save();
+                var saved = ((IPlanEdit)plan).Save();
                 var mark = standIn.Log().Length;
-                server.RemovePlan(Described(server, plan));
+                server.RemovePlan(saved);
                 var log = standIn.Log().Substring(mark);
                 Assert.Contains("exec msdb.dbo.sp_maintplan_delete_plan @plan_id = N'" + plan.ID + "'\n", log);
                 Assert.Contains("delete from msdb.dbo.sysmaintplan_plans where id = N'" + plan.ID + "'\nif 0 = 1", log);
