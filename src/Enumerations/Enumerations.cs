@@ -63,10 +63,10 @@ namespace Quest.MaintenancePlan.PL.Enumerations
     /// </summary>
     public enum CompletionAction
     {
-        Never = 0,
-        OnSuccess = 1,
-        OnFailure = 2,
-        Always = 3
+        [DescriptionRes("CompletionActionNever")] Never = 0,
+        [DescriptionRes("CompletionActionOnSuccess")] OnSuccess = 1,
+        [DescriptionRes("CompletionActionOnFailure")] OnFailure = 2,
+        [DescriptionRes("CompletionActionAlways")] Always = 3
     }
 
     /// <summary>

@@ -156,6 +156,8 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal("Maintenance Plan", TypeDescriptor.GetClassName(plan));
                 Assert.Equal("Reporting and Logging", TypeDescriptor.GetProperties(plan)["ReportOptions"].DisplayName);
                 Assert.Equal("Transact-SQL script (T-SQL)", ReflectionUtils.EnumDescription(typeof(SubSystemType), SubSystemType.TSQL));
+                Assert.Equal(new[] { "Never", "When the job succeeds", "When the job fails", "When the job completes" },
+                    new NotifyOperation().ActionList.Cast<NamedDescription>().Select(d => d.Name));
                 Assert.Equal("None", server.LocalServerConnection.ServerInfo.LiteSpeedDescription.LicenseString);
                 Assert.NotNull(ProxyLibrary.DefinedTasks.Single(t => t.CoreClass == typeof(CheckIntegrityTask)).LargeBitmap);
 
@@ -170,6 +172,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                     .GetProperties(BindingFlags.Static | BindingFlags.NonPublic).Where(p => p.PropertyType == typeof(string)).Select(p => p.Name).ToArray();
                 Assert.NotEmpty(names);
                 Assert.All(names, name => Assert.False(string.IsNullOrWhiteSpace(queries.GetStringFromResources(name, new object[0])), name));
+                Assert.NotNull(new ResourceExtractor(library, ".ResManager.ResMng.resources").GetImageFromResources("BackupTaskImg"));
             }
         }
 

@@ -98,6 +98,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 sub.NotifyEmail.Operator = "DBA Team";
                 sub.NotifyEmail.Action = CompletionAction.OnFailure;
                 Assert.True(sub.NotifyEmail.Enabled);
+                Assert.Equal("When the job fails send to DBA Team", sub.NotifyEmail.ToString());
 
                 // Reporting: e-mail needs an operator, a report needs its folder.
                 var report = plan.ReportOptions;

@@ -7,6 +7,7 @@ namespace Quest.Shared.Resources
     using System.IO;
     using System.Reflection;
     using System.Resources;
+    using System.Resources.Extensions;
 
     /// <summary>
     /// Reads a ResourceSet embedded in one assembly, loaded lazily on first lookup and kept for the
@@ -177,7 +178,7 @@ namespace Quest.Shared.Resources
             Stream stream = Assembly.GetManifestResourceStream(ResourcePath);
             if (stream != null)
             {
-                m_resSet = new ResourceSet(stream);
+                m_resSet = new ResourceSet(new DeserializingResourceReader(stream));
             }
 
             return m_resSet != null;
