@@ -42,7 +42,7 @@ namespace Quest.MaintenancePlan.PL.Tests
             using (var server = standIn.NewServer())
             {
                 var plans = server.MaintenancePlans;
-                Assert.Equal(new[] { "Maintenance Plan 1", "Nightly Backups" }, plans.Select(p => p.Name));
+                Assert.Equal(new[] { "Maintenance Plan 1", "Nightly Backups" }, plans.Take(2).Select(p => p.Name)); // then the plans saved by other tests
                 var legacy = plans[0];
                 Assert.True(legacy.Legacy);
                 Assert.Equal(RunResult.Unknown, legacy.LastRunResult);
