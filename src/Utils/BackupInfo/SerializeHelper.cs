@@ -70,24 +70,6 @@ namespace Quest.MaintenancePlan.PL.Utils.BackupInfo
 			return buffer1;
 		}
 		
-		private static int ReadAllBytesFromStream( Stream stream, byte[] buffer )
-		{
-			// Use this method is used to read all bytes from a stream.
-			int offset = 0;
-			int totalCount = 0;
-
-			while ( true ) {
-				// Reads at most 50 bytes at a time into the next free part of the buffer.
-				int bytesRead = stream.Read( buffer, offset, 50 );
-				if ( bytesRead == 0 ) {
-					break;
-				}
-				offset += bytesRead;
-				totalCount += bytesRead;
-			}
-			return totalCount;
-		}
-		
 		private static byte[] ConvertToBytes(string source)
 		{
 			return Convert.FromBase64String( source );	
