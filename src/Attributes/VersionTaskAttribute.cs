@@ -34,7 +34,7 @@ namespace Quest.MaintenancePlan.PL.Attributes
         /// <summary>Конструктор для задачи будет задаче</summary>
         /// <param name="extendEngine">Признак того что получается AND или OR</param>
         public VersionTaskAttribute(bool extendEngine)
-            : this(null, MinEngineVersionString)
+            : this(null, extendEngine ? MinEngineVersionString : null)
         {
         }
 
@@ -49,7 +49,7 @@ namespace Quest.MaintenancePlan.PL.Attributes
         /// <param name="versions">Рабочие версии сервера</param>
         /// <param name="extendEngine">Признак того что получается AND или OR</param>
         public VersionTaskAttribute(int[] versions, bool extendEngine)
-            : this(versions, MinEngineVersionString)
+            : this(versions, extendEngine ? MinEngineVersionString : null)
         {
         }
 
