@@ -42,9 +42,10 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder {
 			if ( type == typeof(bool) ) {
 				obj = ((bool)obj) ? this.True() : 0;
 			}
-			// Strings are written as they are. Everything else goes through Int64, so a bool
-			// becomes -1 or 0, and a non-integral value is rounded or throws.
-			object result = (type == typeof(string))
+			// Strings, fractional numbers and dates are written as they are. Everything else goes
+			// through Int64, so a bool becomes -1 or 0.
+			object result = (type == typeof(string) || type == typeof(float) || type == typeof(double)
+			                 || type == typeof(decimal) || type == typeof(DateTime))
 			                	? obj
 			                	: Convert.ToInt64(obj);
 			value.AppendChild(document.CreateTextNode(result.ToString()));
