@@ -72,20 +72,19 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder
 			// The reverse map is built from bufferTypes after the fallback, so SafeDateTimeOffset
 			// maps back to the combined key. A type still absent makes the final indexer throw
 			// KeyNotFoundException.
-			if (!DataRecordTypes.TryGetValue(type, out value))
+			lock (DataRecordTypes)
 			{
-				lock (DataRecordTypes)
-					if (!DataRecordTypes.TryGetValue(type, out value))
+				if (!DataRecordTypes.TryGetValue(type, out value))
+				{
+					FixDateTimeOffset();
+					foreach (var pair in bufferTypes)
 					{
-						FixDateTimeOffset();
-						foreach (var pair in bufferTypes)
-						{
-							DataRecordTypes[pair.Value] = pair.Key;
-						}
+						DataRecordTypes[pair.Value] = pair.Key;
 					}
-			}
+				}
 
-			return DataRecordTypes[type];
+				return DataRecordTypes[type];
+			}
 		}
 
 		private static readonly Dictionary<Type, DtsTypeCode> dictionary =
