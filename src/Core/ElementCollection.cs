@@ -307,9 +307,13 @@ namespace Quest.MaintenancePlan.PL.Core
                     {
                         var otherMatch = regex.Match(itemCollecion.Name);
                         if (!otherMatch.Success) continue;
-                        // Throws if the captured counter is empty, as in "Task ()", because \d*
+                        var otherCounterText = otherMatch.Result("${counter}");
+                        if (itemCollecion.CompareByName(String.Format("{0} ({1})", name, otherCounterText)) != 0) continue;
+                        // Skipped if the captured counter is empty, as in "Task ()", because \d*
                         // also matches zero digits.
-                        counter = Math.Max(counter, Int32.Parse(otherMatch.Result("${counter}"))+1);
+                        int otherCounter;
+                        if (!Int32.TryParse(otherCounterText, out otherCounter)) continue;
+                        counter = Math.Max(counter, otherCounter + 1);
                         correctCounter = true;
                     }
                 }

@@ -211,11 +211,12 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal(Xml(plan, Assigned), Xml(pasted, Assigned));
 
                 var subplanCopy = plan.SubPlanList[0].Copy();
+                ((CoreMaintenanceSubplan)pasted.MakeNew()).Name = "Weekly (5)";
                 var subplan = (CoreMaintenanceSubplan)pasted.MakeNew();
                 Assert.False(subplan.CanPaste(copy));
                 Assert.True(subplan.CanPaste(subplanCopy));
                 subplan.Paste(subplanCopy);
-                Assert.Equal(new[] { "Subplan_1", "Subplan_1 (1)" }, pasted.SubPlanList.Select(s => s.Name));
+                Assert.Equal(new[] { "Subplan_1", "Weekly (5)", "Subplan_1 (1)" }, pasted.SubPlanList.Select(s => s.Name));
                 Assert.Equal(6, subplan.Count);
                 Assert.False(Build(server, "JB legacy copy", true).CanPaste(copy));
 
