@@ -136,12 +136,13 @@ namespace Quest.MaintenancePlan.PL.Core
         }
 
         /// <summary>
-        /// With UseElementName, the hash uses the case-sensitive Name even when IgnoreCase equality
-        /// applies, so names that differ only in case can be Equal yet hash differently.
+        /// With UseElementName, the hash uses the Name with the same culture and case rules as
+        /// Equals, so equal elements hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return !UseElementName ? base.GetHashCode() : ToString().GetHashCode();
+            return !UseElementName ? base.GetHashCode() : (IgnoreCase ? StringComparer.CurrentCultureIgnoreCase :
+                StringComparer.CurrentCulture).GetHashCode(ToString());
         }
 
         public override bool Equals(object obj)
