@@ -422,15 +422,15 @@ namespace Quest.MaintenancePlan.PL.MaintenanceLink
 			// Each value item is checked when it matches the current Value; all three are disabled
 			// while EvalOp is Expression, since the value has no effect then.
 			md = new MenuDescription(ResManager.ResMng.GetString("valueSuccess"), PlanLinkAction.Success,
-				(Value == CompletionType.Success ? MenuState.Checked : MenuState.Disabled) |
+				(Value == CompletionType.Success ? MenuState.Checked : MenuState.Enabled) |
 				(EvalOp == LinkConstraintType.Expression ? MenuState.Disabled : MenuState.Enabled));
 			result.Add(md);
 			md = new MenuDescription(ResManager.ResMng.GetString("valueFailure"), PlanLinkAction.Failure,
-				(Value == CompletionType.Failure ? MenuState.Checked : MenuState.Disabled) |
+				(Value == CompletionType.Failure ? MenuState.Checked : MenuState.Enabled) |
 				(EvalOp == LinkConstraintType.Expression ? MenuState.Disabled : MenuState.Enabled));
 			result.Add(md);
 			md = new MenuDescription(ResManager.ResMng.GetString("valueCompletion"), PlanLinkAction.Completion,
-				(Value == CompletionType.Completion ? MenuState.Checked : MenuState.Disabled) |
+				(Value == CompletionType.Completion ? MenuState.Checked : MenuState.Enabled) |
 				(EvalOp == LinkConstraintType.Expression ? MenuState.Disabled : MenuState.Enabled));
 			result.Add(md);
 

@@ -83,6 +83,9 @@ namespace Quest.MaintenancePlan.PL.Tests
                 onFailure.ToTask = notify;
                 onFailure.Value = CompletionType.Failure;
                 Assert.Same(backup, onFailure.FromTask);
+                // Its menu checks the current value and offers the other two.
+                var values = ((MenuDescription[])onFailure.GetActionList()).Skip(2).Take(3).Select(m => m.State).ToArray();
+                Assert.Equal(new[] { MenuState.Enabled, MenuState.Checked, MenuState.Enabled }, values);
                 // A task cannot link to itself, twice to one task, or back to a task linking to it.
                 var bad = cleanup.MakeNew<CorePlanLink>();
                 Assert.ThrowsAny<Exception>(() => bad.ToTask = cleanup);
