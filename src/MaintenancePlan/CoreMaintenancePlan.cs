@@ -1123,7 +1123,10 @@ namespace Quest.MaintenancePlan.PL.MaintenancePlan
     internal override void GenerateScript(StringBuilder sql)
     {
       if (IsDeleted)
+      {
+        sql.AppendLine("BEGIN TRANSACTION");
         GenerateDeleteScript(sql);
+      }
       else
       {
         sql.AppendLine("BEGIN TRANSACTION");
