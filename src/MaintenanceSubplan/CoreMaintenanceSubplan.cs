@@ -1108,6 +1108,10 @@ N'@subplan_id nvarchar(4000)',
                      sql.Append(databaseInfo);
                      sql.AppendLine("'");
                   }
+                  else
+                  {
+                     sql.AppendLine("''");
+                  }
 
                   // The arguments are evaluated left to right. With index 1, step 1 is added and
                   // index becomes 2, so the next step is 2 when T-SQL tasks follow.
