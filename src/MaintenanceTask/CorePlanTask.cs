@@ -371,11 +371,11 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
             {
                 Exclude = 0;
                 const ExcludeMode lOfflineMask = ExcludeMode.IgnoreOffline;
-                if (!GetAttributeValue(element, "LiteSpeedAllowesOnline", false)) 
+                if (GetAttributeValue(element, "LiteSpeedAllowesOnline", false)) 
                     Exclude |= lOfflineMask;
 
                 const ExcludeMode lExcludeMask = ExcludeMode.IgnoredSelected;
-                if (!GetAttributeValue(element, "LiteSpeedExclude", false)) 
+                if (GetAttributeValue(element, "LiteSpeedExclude", false)) 
                     Exclude |= lExcludeMask;
 
                 const ExcludeMode lMirrorMask = ExcludeMode.IgnoreMirrorDestination;
