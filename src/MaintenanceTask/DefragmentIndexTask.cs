@@ -105,8 +105,9 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
 		{
 			get
 			{
-				// This needs a connection to exist: if TaskConnection is null, reading it throws.
-				return !CreateOldStyle && TaskConnection.ServerMajorVersion > 8;
+				// With no connection (TaskConnection is null), this gives false.
+				CoreConnection conn = TaskConnection;
+				return !CreateOldStyle && conn != null && conn.ServerMajorVersion > 8;
 			}
 		}
 		#endregion
