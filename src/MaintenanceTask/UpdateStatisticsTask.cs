@@ -168,7 +168,7 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
 		[DescriptionTask("ScanTypeDesc")]
 		[OrderXmlAttribute(101)]
 		[DtsObjectData(510, "UpdateScanType")]
-		[DefaultValue(TypeStatisticsScan.Rows)]
+		[DefaultValue(TypeStatisticsScan.Percent)]
 		[Bindable(true)]
 		public TypeStatisticsScan UpdateScanType
 		{
