@@ -145,16 +145,16 @@ namespace Quest.Shared.Resources
         {
             resource = GetResource(resourceName);
 
-            // Returns true when the resource was not found, the reverse of the usual Try pattern.
-            return resource == null;
+            // Returns true when the resource was found, as in the usual Try pattern.
+            return resource != null;
         }
 
         public bool TryGetResource<T>(string resourceName, out T resource) where T : class
         {
             resource = GetResource<T>(resourceName);
 
-            // Same inverted result as the non-generic overload: true means resource is null.
-            return resource == null;
+            // Same result as the non-generic overload: true means resource is not null.
+            return resource != null;
         }
 
         public bool Contains(string resourceName)
