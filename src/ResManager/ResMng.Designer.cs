@@ -341,10 +341,11 @@ namespace Quest.MaintenancePlan.PL.ResManager
             }
             set
             {
-                if (manager != null)
+                if (manager == null)
                 {
-                    manager.resourceCulture = value;
+                    manager = new ResMng();
                 }
+                manager.resourceCulture = value;
             }
         }
 
