@@ -42,7 +42,7 @@ namespace Quest.MaintenancePlan.PL.Utils.BackupInfo
             script = script + Environment.NewLine;
             script = script + Environment.NewLine + "/**" + this.m_caption + "**/" + Environment.NewLine;
             script = script + "/**";
-            foreach (BaseJobSaverItem item in this.Items)
+            foreach (BaseJobSaverItem item in this.Items ?? new BaseJobSaverItemCollection())
             {
                 script = script + item.GenerateScript() + Environment.NewLine;
             }
@@ -96,6 +96,7 @@ namespace Quest.MaintenancePlan.PL.Utils.BackupInfo
                                 this.isInitialize = true;
                                 return;
                             }
+                            this.m_items = null;
                         }
                     }
                 }
