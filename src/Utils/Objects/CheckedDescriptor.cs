@@ -37,7 +37,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
                 if (fChecked != value)
                 {
                     fChecked = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged("Checked");
                 }
             }
         }
