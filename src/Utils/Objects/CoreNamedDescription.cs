@@ -71,7 +71,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
 		}
 		public override int GetHashCode()
 		{
-			return Name.GetHashCode();
+			return (IgnoreCase ? StringComparer.CurrentCultureIgnoreCase : StringComparer.CurrentCulture).GetHashCode(Name);
 		}
 
 		public override bool Equals(object obj)
