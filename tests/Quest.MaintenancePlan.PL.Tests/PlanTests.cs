@@ -135,7 +135,9 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.False(task.Validate);
                 var selection = task.DatabasesSelectedList;
                 selection.DatabaseSelectionType = DatabaseSelectionType.SpecifiedDatabases;
+                Assert.False(selection.Validate);
                 selection.SelectedDatabases = new ArrayList { "Sales" };
+                Assert.True(selection.Validate);
                 task.DatabasesSelectedList = selection;
                 Assert.Equal(ObjectSelectionType.TableView, task.ObjectTypeSelection);
                 Assert.True(task.Validate);

@@ -52,7 +52,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
             // names at least one database. Each enabled exclude or include mode also needs at
             // least one pattern.
             bool result = base.GetValidate() && DatabaseSelectionType != DatabaseSelectionType.NotSelected;
-            result &= !IsListReadOnly || this.SelectedDatabases.Count != 0;
+            result &= IsListReadOnly || this.SelectedDatabases.Count != 0;
             result &= ((ExcludedMode & ExcludeMode.Regex) == 0 || excludeRegex.Count != 0);
             result &= ((ExcludedMode & ExcludeMode.Masked) == 0 || excludeMask.Count != 0);
             result &= DatabaseSelectionType != DatabaseSelectionType.MatchingWildcard || includeMask.Count != 0;
