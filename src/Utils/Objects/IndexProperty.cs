@@ -26,7 +26,7 @@ select
   cast(objectproperty(tbl.id,N'IsMSShipped') as bit) as [IsSystemObject],
   cast(indexproperty(tbl.id,i.name,N'IsFulltextKey') as bit) as [IsFullTextKey],
   ~cast(indexproperty(tbl.id,i.name,N'IsAutoStatistics') as bit) as [NoAutomaticRecomputation],
-  cast(indexproperty(tbl.id,i.name,N'IndexFillFactor') as bit) as [FillFactor],
+  cast(indexproperty(tbl.id,i.name,N'IndexFillFactor') as tinyint) as [FillFactor],
   cast(indexproperty(tbl.id,i.name,N'IsClustered') as bit) as [IsClustered],
   case 
     when EXISTS(select * from dbo.syscolumns as c where i.id = c.id and (i.status & 0x800) = 0x800) then 1 
