@@ -33,6 +33,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         public string ReadWriteName
         {
             get { return base.Name; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 base.Name = value;
@@ -43,6 +44,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         public string ReadWritePhysicalLocation
         {
             get { return base.PhysicalLocation; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 base.PhysicalLocation = value;
@@ -53,6 +55,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         public LiteSpeedBackupDeviceType ReadWriteType
         {
             get { return base.Type; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 base.Type = value;
