@@ -107,8 +107,11 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
 
         public override bool Equals(object obj)
         {
-            // Compares the wrapped descriptor with obj itself, not with obj's descriptor, so two
-            // wrappers of the same object are not equal by this test.
+            // Compares the wrapped descriptor with another wrapper's descriptor, or with obj
+            // itself when obj is not a wrapper.
+            StateDescriptor other = obj as StateDescriptor;
+            if (other != null)
+                return descriptor.Equals(other.descriptor);
             return descriptor.Equals(obj);
         }
 
