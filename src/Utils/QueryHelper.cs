@@ -124,21 +124,28 @@ namespace Quest.MaintenancePlan.PL.Utils
 
 			var q = string.Format(Queries.Queries.BackupContent2k, mediaLocation);
 			
-			using (CoreSafeReader drs = connection.ExecuteReader(q))
+			try
 			{
-				drs.Read();
-				string name = drs.GetString("MediaName");
-				string description = drs.GetString("MediaDescription");
-				int familyCount = drs.GetInt32("FamilyCount");
-				int familySequenceNumber = drs.GetInt32("FamilySequenceNumber");
-				int mediaSequenceNumber = drs.GetInt32("MediaSequenceNumber");
-				DateTime mediaDate = drs.GetDateTime("MediaDate");
-				var mediaSet = new BackupMediaSet(name, description, familyCount, familySequenceNumber, mediaSequenceNumber, mediaDate);
-				if (drs.NextResult())
+				using (CoreSafeReader drs = connection.ExecuteReader(q))
 				{
-					mediaSet.BackupContentSet = getBackupContent(drs, media);
+					drs.Read();
+					string name = drs.GetString("MediaName");
+					string description = drs.GetString("MediaDescription");
+					int familyCount = drs.GetInt32("FamilyCount");
+					int familySequenceNumber = drs.GetInt32("FamilySequenceNumber");
+					int mediaSequenceNumber = drs.GetInt32("MediaSequenceNumber");
+					DateTime mediaDate = drs.GetDateTime("MediaDate");
+					var mediaSet = new BackupMediaSet(name, description, familyCount, familySequenceNumber, mediaSequenceNumber, mediaDate);
+					if (drs.NextResult())
+					{
+						mediaSet.BackupContentSet = getBackupContent(drs, media);
+					}
+					return mediaSet;
 				}
-				return mediaSet;
+			}
+			finally
+			{
+				connection.Disconnect();
 			}
 		}
 
@@ -408,6 +415,7 @@ namespace Quest.MaintenancePlan.PL.Utils
 				connection.Disconnect();
 				throw;
 			}
+			connection.Disconnect();
 			return result;
 		}
 
@@ -1054,7 +1062,7 @@ if @addValue <> ''
 create table #ins(id int identity, value nvarchar(1024))
 insert into #ins (value) select value from #dirs order by value
 
-set @i = 0
+set @i = 1
 select @x = max(id) from #ins
 while @i <= @x
 begin

@@ -43,6 +43,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal(PlanBackupType.Differential, media.BackupContentSet[1].Type);
                 connection.QueryHelper.GetMediaSet(new BackupDevice("obrien", @"D:\Backup\O'Brien.bak", LiteSpeedBackupDeviceType.File));
                 Assert.Contains(@"@filename = N'D:\Backup\O''Brien.bak'", standIn.Log());
+                Assert.False(connection.IsOpen);
 
                 var task = NewTask<BackupTask>(server);
                 task.BackupPhisycalDestinationType = EnumBackupDeviceType.Disk;
@@ -65,6 +66,7 @@ namespace Quest.MaintenancePlan.PL.Tests
                 var groups = connection.QueryHelper.GetFilegroups("Sales");
                 Assert.Equal(new[] { "PRIMARY", "Archive" }, groups.Select(g => g.Name));
                 Assert.Equal(new[] { "Sales_Archive1", "Sales_Archive2" }, groups[1].Files.Select(f => f.Name));
+                Assert.False(connection.IsOpen);
             }
         }
 
