@@ -75,10 +75,10 @@ namespace Quest.MaintenancePlan.PL.Utils
             | RegexOptions.CultureInvariant);
 
         /// <summary>
-        /// Static, so every ScriptParser instance shares one option table. Setting Script on one
-        /// instance clears and refills the options seen by all.
+        /// Per instance, so each ScriptParser keeps its own option table. Setting Script on one
+        /// instance clears and refills only that instance's options.
         /// </summary>
-        static readonly Hashtable hash = new Hashtable();
+        readonly Hashtable hash = new Hashtable();
 
         public ScriptParser()
         {
