@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Quest.MaintenancePlan.PL.Tests
 {
-    /// <summary>Jobs 5-9: save and open plans in both styles, copy and paste, remove.</summary>
+    /// <summary>Save and open plans in both styles, copy and paste, remove.</summary>
     [Collection("StandIn")]
     public class PersistenceTests
     {
