@@ -310,8 +310,7 @@ namespace Quest.MaintenancePlan.PL.Builder.DtsBuilder
 
                     DtsEvent evt = AddPostEvent(dtsSPlan, new SubPlanPostExecuteTask { TaskConnection = LocalConnection });
 
-                    CoreSQLTask preEx = new PreExecuteExecuteTask { TaskConnection = LocalConnection };
-                    var preExecute = (PreExecuteExecuteTask)preEx;
+                    var preExecute = new PreExecuteExecuteTask { TaskConnection = LocalConnection };
                     // The statement template is filled with the package ID and the sequence ID. It
                     // has to hold placeholders {0} and {1}.
                     preExecute.SqlStatementSource = string.Format(preExecute.SqlStatementSource, Package.ID, dtsSPlan.ID);
