@@ -460,8 +460,8 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead
                         return new TimeSpan(0);
 
                     case ScheduleType.OneTime:
-                        DateTime temp = this.oneTime.ActiveStartTimeOfDay;
-                        return new TimeSpan(temp.Hour, temp.Minute, temp.Second);
+                        DateTime oneTimeStart = this.oneTime.ActiveStartTimeOfDay;
+                        return new TimeSpan(oneTimeStart.Hour, oneTimeStart.Minute, oneTimeStart.Second);
 
                     case ScheduleType.OnIdle:
                         return new TimeSpan(0);
@@ -470,11 +470,11 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead
                 // When the schedule runs once a day the start time lives in ActiveStartTimeOnceAt,
                 // otherwise in ActiveStartTimeOfDay; the setter picks the same field, so OnceAt
                 // must already be set before a start time is assigned.
-                DateTime temp2 = this.dailyFrequency.OnceAt ?
+                DateTime dailyStart = this.dailyFrequency.OnceAt ?
                     this.dailyFrequency.ActiveStartTimeOnceAt :
                     this.dailyFrequency.ActiveStartTimeOfDay;
 
-                return new TimeSpan(temp2.Hour, temp2.Minute, temp2.Second);
+                return new TimeSpan(dailyStart.Hour, dailyStart.Minute, dailyStart.Second);
             }
 
             set
