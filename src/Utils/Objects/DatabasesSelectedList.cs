@@ -349,8 +349,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
                 // Only the availability-group bits are returned; for example, Regex |
                 // AgUseSecondary | IgnoreSecondaryReplica yields AgUseSecondary |
                 // IgnoreSecondaryReplica, which matches the "only back up the primary" entry.
-                var excludeMode = ExcludedMode & AgBackupExcludeMode;
-                return excludeMode;
+                return ExcludedMode & AgBackupExcludeMode;
             }
 
             set
