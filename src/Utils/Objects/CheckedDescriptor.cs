@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 namespace Quest.MaintenancePlan.PL.Utils.Objects
@@ -37,7 +36,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
                 if (fChecked != value)
                 {
                     fChecked = value;
-                    OnPropertyChanged("Checked");
+                    OnPropertyChanged();
                 }
             }
         }
@@ -77,18 +76,12 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected void OnPropertyChanged(string propertyName)
+        /// <summary>
+        /// Called from a setter with no argument, the compiler passes the property's name.
+        /// </summary>
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void OnPropertyChanged()
-        {
-            // Frame 1 is the caller's setter, "set_Checked", and Substring(4) turns it into
-            // "Checked".
-            var methodName = new StackTrace().GetFrame(1).GetMethod().Name.Substring(4);
-            OnPropertyChanged(new PropertyChangedEventArgs(methodName));
         }
 
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)

@@ -3,7 +3,6 @@ using Quest.MaintenancePlan.Interfaces.Enumerations;
 using Quest.MaintenancePlan.Interfaces.Utils;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using System.Diagnostics;
 using Quest.MaintenancePlan.PL.MaintenanceHead;
 
 namespace Quest.MaintenancePlan.PL.Utils.Objects
@@ -33,7 +32,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         public string ReadWriteName
         {
             get { return base.Name; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 base.Name = value;
@@ -44,7 +42,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         public string ReadWritePhysicalLocation
         {
             get { return base.PhysicalLocation; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 base.PhysicalLocation = value;
@@ -55,7 +52,6 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
         public LiteSpeedBackupDeviceType ReadWriteType
         {
             get { return base.Type; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 base.Type = value;
@@ -65,21 +61,13 @@ namespace Quest.MaintenancePlan.PL.Utils.Objects
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected void OnPropertyChanged(string propertyName)
+        /// <summary>
+        /// Called from a setter with no argument, the compiler passes the property's name, so
+        /// the ReadWriteName setter raises "ReadWriteName".
+        /// </summary>
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
-        }
-
-        /// <summary>
-        /// Frame 1 must be the calling property setter, named "set_X". Substring(4) drops "set_",
-        /// so "set_ReadWriteName" raises "ReadWriteName". NoInlining keeps this method as its own
-        /// frame. Calling it from anything but a setter raises a wrong name.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void OnPropertyChanged()
-        {
-            var methodName = new StackTrace().GetFrame(1).GetMethod().Name.Substring(4);
-            OnPropertyChanged(new PropertyChangedEventArgs(methodName));
         }
 
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
