@@ -410,12 +410,10 @@ namespace Quest.MaintenancePlan.PL.Utils
 					}
 				}
 			}
-			catch
+			finally
 			{
 				connection.Disconnect();
-				throw;
 			}
-			connection.Disconnect();
 			return result;
 		}
 
