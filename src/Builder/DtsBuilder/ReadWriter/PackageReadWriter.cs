@@ -428,6 +428,10 @@ exec [msdb].{0}
             // The package root must be a DTS:Executable element in the DTS namespace. If it is
             // missing, the property lookups below have no node to search.
             XmlNode root_node = doc.SelectSingleNode(@"/DTS:Executable", nsmng);
+            // PackageFormatVersion, PackageType and VersionGUID come from the package XML itself,
+            // so a package missing one fails before anything is deleted or written.
+            string format = GetValue(root_node, "PackageFormatVersion", nsmng), type = GetValue(root_node, "PackageType", nsmng);
+            Guid versionId = new Guid(GetValue(root_node, "VersionGUID", nsmng));
             CoreConnection connection = maintenancePlan.LocalServerConnection;
             connection.Connect();                
 
@@ -464,15 +468,13 @@ exec [msdb].{0}
                             // Always stored as UTF-8 with no byte order mark, which is one of the
                             // forms Read can decode.
                             ps[PackageReadWriter.DtsData].Value = encode.GetBytes(data);
-                            ps[PackageReadWriter.DtsFormat].Value = GetValue(root_node, "PackageFormatVersion", nsmng);
-                            // PackageFormatVersion, PackageType and VersionGUID come from the package
-                            // XML itself, so a package missing one fails before anything is written.
-                            ps[PackageReadWriter.DtsType].Value = GetValue(root_node, "PackageType", nsmng);
+                            ps[PackageReadWriter.DtsFormat].Value = format;
+                            ps[PackageReadWriter.DtsType].Value = type;
                             ps[PackageReadWriter.DtsMajor].Value = maintenancePlan.CommitVersion.Major;
                             ps[PackageReadWriter.DtsMinor].Value = maintenancePlan.CommitVersion.Minor;
                             ps[PackageReadWriter.DtsBuild].Value = maintenancePlan.CommitVersion.Build;
                             ps[PackageReadWriter.DtsComment].Value = String.Empty;
-                            ps[PackageReadWriter.DtsVerId].Value = new Guid(GetValue(root_node, "VersionGUID", nsmng));
+                            ps[PackageReadWriter.DtsVerId].Value = versionId;
                             command.ExecuteNonQuery();
                         }
                         finally
