@@ -269,8 +269,8 @@ namespace Quest.MaintenancePlan.PL.Utils
                                                     IntPtr lpClass,
                                                     IntPtr lpcbClass,
                                                     IntPtr lpReserved,
-                                                    IntPtr lpcSubKeys,
-                                                    IntPtr lpcbMaxSubKeyLen,
+                                                    out uint lpcSubKeys,
+                                                    out uint lpcbMaxSubKeyLen,
                                                     IntPtr lpcbMaxClassLen,
                                                     IntPtr lpcValues,
                                                     IntPtr lpcbMaxValueNameLen,
@@ -281,7 +281,7 @@ namespace Quest.MaintenancePlan.PL.Utils
         [DllImport("advapi32.dll", CharSet = CharSet.Auto)]
         private static extern uint RegEnumKeyEx(uint hKey,
                                                  uint dwIndex,
-                                                 string lpName,
+                                                 System.Text.StringBuilder lpName,
                                                  ref uint lpcbName,
                                                  IntPtr lpReserved,
                                                  IntPtr lpClass,
@@ -542,13 +542,16 @@ namespace Quest.MaintenancePlan.PL.Utils
             {
                 try
                 {
+                    // The subkeys are deleted first, each by its name relative to this key.
+                    uint count, maxLength;
+                    currentKey = subKey;
                     if (RegQueryInfoKey(
                         subKey,
                         IntPtr.Zero,
                         IntPtr.Zero,
                         IntPtr.Zero,
-                        IntPtr.Zero,
-                        IntPtr.Zero,
+                        out count,
+                        out maxLength,
                         IntPtr.Zero,
                         IntPtr.Zero,
                         IntPtr.Zero,
@@ -556,10 +559,10 @@ namespace Quest.MaintenancePlan.PL.Utils
                         IntPtr.Zero,
                         IntPtr.Zero) == ERROR_SUCCESS)
                     {
-                        for (int i = -1; i > -1; i--)
+                        for (int i = (int)count - 1; i > -1; i--)
                         {
-                            uint size = 1;
-                            string name = new String(Convert.ToChar(0), (int)size);
+                            uint size = maxLength + 1;
+                            var name = new System.Text.StringBuilder((int)size);
                             if (RegEnumKeyEx(subKey,
                                 (uint)i,
                                 name,
@@ -569,7 +572,7 @@ namespace Quest.MaintenancePlan.PL.Utils
                                 IntPtr.Zero,
                                 IntPtr.Zero) == ERROR_SUCCESS)
                             {
-                                DeleteKey(name);
+                                DeleteKey(name.ToString());
                             }
                         }
                     }

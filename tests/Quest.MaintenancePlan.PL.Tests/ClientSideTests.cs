@@ -100,6 +100,8 @@ namespace Quest.MaintenancePlan.PL.Tests
                     Assert.True(registry.OpenKey(engineKey + "SQLLiteSpeed"));
                     Assert.True(registry.OpenKey("\\" + engineKey + "IncludeMask"));
                     Assert.Equal(new[] { "Sales*" }, registry.GetStrings("JD-SERVER"));
+                    // A key is deleted with its subkeys.
+                    Assert.True(registry.DeleteKey("\\" + engineKey + "TSMDefaults"));
                 }
                 finally
                 {
