@@ -78,10 +78,10 @@ namespace Quest.MaintenancePlan.PL.MaintenanceHead {
       /// Each entry is read with marshalling that matches this struct's layout and size, so the
       /// field order must not change.
       /// </summary>
-      [MarshalAs (UnmanagedType.LPStr)]
+      [MarshalAs (UnmanagedType.LPWStr)]
       public string NetbiosDomainName;
 
-      [MarshalAs (UnmanagedType.LPStr)]
+      [MarshalAs (UnmanagedType.LPWStr)]
       public string DnsDomainName;
 
       public uint Flags;

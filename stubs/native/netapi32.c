@@ -5,11 +5,11 @@
    the file $MAINTENANCEPLAN_SHARES (default ~/.config/maintenanceplan/shares), each a share name,
    optionally followed by a tab and a remark ("#" starts a comment; a name ending in '$' is a special
    share, IPC$ the IPC one); its domain is $MAINTENANCEPLAN_DOMAIN (a NetBIOS or DNS name), else none.
-   Answers are laid out as the managed side reads them in a 64-bit process: SERVER_INFO_100/101 and
-   SHARE_INFO_1 with UTF-16 strings (CharSet.Unicode / LPWStr), DS_DOMAIN_TRUSTS with UTF-8 strings
-   (its fields are LPStr), all in one block that NetApiBufferFree releases. NetBrowserHelper imports
-   NetServerEnum with CharSet.Auto (UTF-8 strings) and ServerInfo with CharSet.Unicode, which Mono
-   looks up as NetServerEnumW first: both are exported. */
+   Answers are laid out as the managed side reads them in a 64-bit process: SERVER_INFO_100/101,
+   SHARE_INFO_1 and DS_DOMAIN_TRUSTS with UTF-16 strings (CharSet.Unicode / LPWStr), all in one block
+   that NetApiBufferFree releases. NetBrowserHelper imports NetServerEnum with CharSet.Auto (UTF-8
+   strings) and ServerInfo with CharSet.Unicode, which Mono looks up as NetServerEnumW first: both
+   are exported. DsEnumerateDomainTrusts has only its W form, as on Windows. */
 #include <sys/utsname.h>
 #include <unistd.h>
 #include "stub.h"
@@ -37,7 +37,7 @@ typedef struct {
 } SERVER_INFO_101;
 typedef struct { uint16_t *netname; uint32_t type; uint16_t *remark; } SHARE_INFO_1;
 typedef struct {
-    char *netbios_name, *dns_name;
+    uint16_t *netbios_name, *dns_name;
     uint32_t flags, parent_index, trust_type, trust_attributes;
     void *domain_sid; unsigned char domain_guid[16];
 } DS_DOMAIN_TRUSTS;
@@ -221,7 +221,7 @@ uint32_t NetShareEnum(const uint16_t *server, uint32_t level, void **buf, int32_
     return 0;
 }
 
-uint32_t DsEnumerateDomainTrusts(void *server, uint32_t flags, void **domains, uint32_t *count)
+uint32_t DsEnumerateDomainTrustsW(void *server, uint32_t flags, void **domains, uint32_t *count)
 {
     char netbios[256], dns[256];
     (void)server;
@@ -232,9 +232,10 @@ uint32_t DsEnumerateDomainTrusts(void *server, uint32_t flags, void **domains, u
     domain_names(netbios, dns, sizeof netbios);
     if (!*netbios || !(flags & DS_DOMAIN_OWN))
         return 0;
-    DS_DOMAIN_TRUSTS *t = calloc(1, sizeof *t + strlen(netbios) + strlen(dns) + 2);
-    t->netbios_name = strcpy((char *)(t + 1), netbios);
-    t->dns_name = *dns ? strcpy(t->netbios_name + strlen(netbios) + 1, dns) : NULL;
+    DS_DOMAIN_TRUSTS *t = calloc(1, sizeof *t + (strlen(netbios) + strlen(dns) + 2) * sizeof(uint16_t));
+    char *at = (char *)(t + 1);
+    t->netbios_name = put16(&at, netbios);
+    t->dns_name = *dns ? put16(&at, dns) : NULL;
     t->flags = DS_DOMAIN_OWN;
     t->trust_type = TRUST_TYPE_UPLEVEL;
     *domains = t;

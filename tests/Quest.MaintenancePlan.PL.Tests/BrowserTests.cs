@@ -58,13 +58,13 @@ namespace Quest.MaintenancePlan.PL.Tests
             var domain = Environment.GetEnvironmentVariable("MAINTENANCEPLAN_DOMAIN");
             try
             {
-                var files = new FileSystemBrowserHelper { Mask = "*.bak" };
+                var files = new FileSystemBrowserHelper { Mask = "*.bak|*.txt" };
                 Assert.Equal("Computer", files.GetRoots().Single().Text);
                 Assert.Contains(files.GetChildNodes(string.Empty), n => n.Type == BrowserNodeType.Media);
                 Assert.Equal(@"New\", files.Create(Path.Combine(root, "New"), "New").Path);
                 Assert.Equal("Backups", files.Rename(Path.Combine(root, "Old") + Path.DirectorySeparatorChar, "Backups").Text);
                 Assert.True(files.Delete(Path.Combine(root, "New")));
-                Assert.Equal(new[] { @"Backups\", "sales.bak" }, files.GetChildNodes(root).Select(n => n.Path));
+                Assert.Equal(new[] { @"Backups\", "notes.txt", "sales.bak" }, files.GetChildNodes(root).Select(n => n.Path).OrderBy(p => p, StringComparer.Ordinal));
 
                 File.WriteAllText(Path.Combine(root, "shares"), "Backups\tNightly backups\nIPC$\tRemote IPC\nADMIN$\n# a comment\nReports\n");
                 Environment.SetEnvironmentVariable("MAINTENANCEPLAN_SHARES", Path.Combine(root, "shares"));

@@ -70,8 +70,8 @@ namespace Quest.MaintenancePlan.PL.Utils.Browser
         public abstract BrowserNode Rename(string fullPath, string newName);
 
         /// <summary>
-        /// A name passes only if it matches every pattern in the list, not just one. With no
-        /// patterns, everything passes.
+        /// A name passes if it matches any pattern in the list. With no patterns, everything
+        /// passes.
         /// </summary>
         public bool Check(string text)
         {
@@ -79,9 +79,10 @@ namespace Quest.MaintenancePlan.PL.Utils.Browser
             {
                 foreach (string mask in maskList)
                 {
-                    if (!string.IsNullOrEmpty(mask) && !PathMatchSpec(text, mask))
-                        return false;
+                    if (!string.IsNullOrEmpty(mask) && PathMatchSpec(text, mask))
+                        return true;
                 }
+                return false;
             }
             return true;
         }

@@ -82,7 +82,7 @@ namespace Quest.MaintenancePlan.PL.Utils.Browser
                 if (retVal == 0)
                 {
 
-                    for (int i = 0; i < totalEntries; i++)
+                    for (int i = 0; i < entriesRead; i++)
                     {
                         IntPtr newIntPtr = new IntPtr(pBuf.ToInt64() + (i * Marshal.SizeOf(typeof(SERVER_INFO))));
                         SERVER_INFO svrInfo = (SERVER_INFO)Marshal.PtrToStructure(newIntPtr, typeof(SERVER_INFO));
