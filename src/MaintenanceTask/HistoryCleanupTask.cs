@@ -638,8 +638,10 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
 									? string.Empty
 									: ScriptConsts.Format(",@profile_name=N'{0}'", ScriptConsts.EscapeString(Profile));
 
-				// In LiteSpeed mode mail goes only to operators that match a loaded account by
-				// name and have an e-mail; if OperatorList is empty, no SQL is produced.
+				// In LiteSpeed mode mail goes only to operators that match an account by name and
+				// have an e-mail; the accounts are read here when the profile list has not been.
+				if (profileAccountHelper == null)
+					profileAccountHelper = TaskConnection.QueryHelper.FillDbMailProfile();
 				foreach (var account in OperatorList)
 				{
 					foreach (string op in OperatorNotify)

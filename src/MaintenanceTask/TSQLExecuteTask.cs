@@ -477,12 +477,12 @@ namespace Quest.MaintenancePlan.PL.MaintenanceTask
 						return;
 					case SubSystemType.QueueReader:
 						advancedOption.Server = des.Server;
-						// Mirrors the export: the user name field carries the advanced database.
-						advancedOption.Database = des.DatabaseUserName;
-						// Clearing Database afterwards also overwrites advancedOption.Database,
-						// since the Database setter copies into it.
+						// Database is cleared first, since its setter copies into
+						// advancedOption.Database.
 						Server = string.Empty;
 						Database = string.Empty;
+						// Mirrors the export: the user name field carries the advanced database.
+						advancedOption.Database = des.DatabaseUserName;
 						return;
 				}
 			}

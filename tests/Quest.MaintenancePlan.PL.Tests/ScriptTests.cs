@@ -47,6 +47,10 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal("exec dbo.usp_ArchiveOrders", sql(typeof(TSQLExecuteTask)).Trim());
                 Assert.Equal("exec msdb.dbo.sp_notify_operator @name=N'DBA Team',@subject=N'Maintenance',@body=N'Nightly maintenance finished'",
                     sql(typeof(NotifyOperatorTask)).Trim());
+                // With the backup engine the operator's DB Mail account is mailed, its profile list unread.
+                notify.LiteSpeedEnabled = true;
+                Assert.Equal("execute msdb..sp_send_dbmail @recipients = N'dba@standin.local',@subject = N'Maintenance',@body = N'Nightly maintenance finished'",
+                    sql(typeof(NotifyOperatorTask)).Trim());
                 var backupSql = sql(typeof(LiteSpeedBackupTask));
                 Assert.Contains("BACKUP DATABASE [Sales] TO", backupSql);
                 Assert.Contains("raiserror(N'Verify failed. Backup information for database ''Sales'' not found.', 16, 1)", backupSql);
@@ -145,6 +149,8 @@ namespace Quest.MaintenancePlan.PL.Tests
                 Assert.Equal(NotificationOption.FailureOnly, diffBack.Notification);
                 Assert.Equal("DBA Team", diffBack.AgentOperator);
                 Assert.False(diffBack.BackupEscalation);
+                // A queue reader step keeps the advanced database its user name field carries.
+                Assert.Equal("Sales", subs[0].AllowedItems.OfType<TSQLExecuteTask>().Single().AdvancedOption.Database);
                 // Read back or not, the differential backup stays refused without a licence.
                 Assert.False(diffBack.Validate);
             }
